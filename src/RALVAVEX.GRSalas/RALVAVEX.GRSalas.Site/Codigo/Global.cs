@@ -1,0 +1,31 @@
+using System;
+using System.Web;
+
+/// <summary>
+/// Aplicación GRSalas: un error no controlado se guarda donde lo lee Error.aspx y se envía allí al usuario.
+/// </summary>
+public class Global : HttpApplication
+{
+    protected void Application_Error(object sender, EventArgs e)
+    {
+        Exception ex = Server.GetLastError();
+        if (ex is HttpUnhandledException && ex.InnerException != null)
+            ex = ex.InnerException;
+        if (Context.Session != null)
+            Session["__LAST_ERROR__"] = ex;
+        else
+            Application[Context.User.Identity.Name + "__LAST_ERROR__"] = ex;
+        Server.ClearError();
+        Response.Redirect("~/Error.aspx");
+    }
+}
+
+namespace ASP
+{
+    /// <summary>
+    /// Clase de la aplicación con el nombre que le da ASP.NET al compilar Global.asax.
+    /// </summary>
+    public class global_asax : Global
+    {
+    }
+}

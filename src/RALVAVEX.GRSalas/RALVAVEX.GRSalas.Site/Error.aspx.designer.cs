@@ -1,0 +1,4 @@
+public partial class Error
+{
+    protected global::System.Web.UI.WebControls.Label lblDescError;
+}
