@@ -1,8 +1,11 @@
 // Stand-in de Ralsara.Email (librería compartida del fabricante, no disponible): envía con System.Net.Mail según
-// <system.net><mailSettings> del web.config; una carpeta de recogida relativa se toma bajo la carpeta de la aplicación.
+// <system.net><mailSettings> del web.config (que el SmtpClient de Mono no lee por sí mismo); una carpeta de recogida
+// relativa se toma bajo la carpeta de la aplicación.
 using System;
+using System.Configuration;
 using System.IO;
 using System.Net;
+using System.Net.Configuration;
 using System.Net.Mail;
 
 namespace Ralsara.Email
@@ -26,11 +29,13 @@ namespace Ralsara.Email
 
         public void SendMail()
         {
+            SmtpSection config = (SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp");
             using (SmtpClient cliente = new SmtpClient())
             {
-                if (cliente.DeliveryMethod == SmtpDeliveryMethod.SpecifiedPickupDirectory)
+                if (config != null && config.DeliveryMethod == SmtpDeliveryMethod.SpecifiedPickupDirectory)
                 {
-                    string carpeta = cliente.PickupDirectoryLocation ?? "App_Data/Correo";
+                    string carpeta = config.SpecifiedPickupDirectory.PickupDirectoryLocation;
+                    cliente.DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory;
                     if (!Path.IsPathRooted(carpeta))
                         carpeta = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, carpeta);
                     Directory.CreateDirectory(carpeta);

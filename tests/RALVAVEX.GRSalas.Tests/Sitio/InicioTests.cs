@@ -22,5 +22,14 @@ namespace RALVAVEX.GRSalas.Tests
             Assert.EndsWith("/Login.aspx", n.UrlActual.AbsolutePath);
             Assert.Contains("No existe ningún usuario activo", n.Html);
         }
+
+        [Fact]
+        public void UnErrorNoControladoLlegaAErrorConSuDetalle()
+        {
+            Navegador n = Navegador.Conectado();
+            n.Evento("filaSeleccionadaMisReservas", "no-es-un-numero");
+            Assert.EndsWith("/Error.aspx", n.UrlActual.AbsolutePath);
+            Assert.Contains("FormatException", n.Html);
+        }
     }
 }
