@@ -24,7 +24,7 @@ namespace RALVAVEX.GRSalas.BC
         /// Valida la reserva (sala, fecha, horas y solapes con otras reservas de la sala en cada repetición).
         /// </summary>
         /// <param name="guardar">true al guardar: quita antes las repeticiones en fin de semana si la sala no es reservable
-        /// en fin de semana (el usuario ya lo ha aceptado)</param>
+        /// en fin de semana (el usuario ya lo ha aceptado) y, si la sala no requiere aprobación, da por aceptadas las pendientes</param>
         public bool Validar(bool guardar)
         {
             StringBuilder errores = ValidarCampos(ID_SALA, FECHA_INI, HORA_INI, HORA_FIN);
@@ -37,12 +37,16 @@ namespace RALVAVEX.GRSalas.BC
                     foreach (RESERVA_REPETICION rep in RESERVA_REPETICION.Where(r => EsFinSemana(r.FECHA)).ToList())
                         RESERVA_REPETICION.Remove(rep);
                     if (RESERVA_REPETICION.Count == 0)
-                        errores.Append(Li(Texto("Val_PeriodicidadFinDeSemana", "La sala no se puede reservar en fin de semana")));
+                        errores.Append(Li("La sala no se puede reservar en fin de semana."));
                 }
                 errores.Append(ValidarSolapes(RESERVA_REPETICION.ToList(), 0));
             }
             if (errores.Length > 0)
                 throw new BusinessException("<UL>" + errores + "</UL>");
+            // Solo las salas de formación o especiales con responsable (que no es el solicitante) requieren su aprobación
+            if (guardar && !((SALA.TIPO_SALA == 'F' || SALA.TIPO_SALA == 'E') && !string.IsNullOrWhiteSpace(SALA.EMAIL_RESPONSABLE) && !SALA.EMAIL_RESPONSABLE.Equals(EMAIL_SOLICITANTE)))
+                foreach (RESERVA_REPETICION rep in RESERVA_REPETICION.Where(r => r.ESTADO == 'P'))
+                    rep.ESTADO = 'A';
             return true;
         }
 
@@ -161,7 +165,7 @@ namespace RALVAVEX.GRSalas.BC
             {
                 bool finSemanaNoReservable = false;
                 if (ValidarFinesSemanaNoReservables(ref finSemanaNoReservable, repeticion).Length > 0)
-                    errores.Append(Li(Texto("Val_PeriodicidadFinDeSemana", "La sala no se puede reservar en fin de semana")));
+                    errores.Append(Li("La sala no se puede reservar en fin de semana."));
                 errores.Append(ValidarSolapes(new List<RESERVA_REPETICION> { repeticion }, repeticion.ID_REPETICION));
             }
             if (errores.Length > 0)
@@ -234,14 +238,6 @@ namespace RALVAVEX.GRSalas.BC
             return "<LI>" + texto + "</LI>";
         }
 
-        /// <summary>
-        /// Texto del recurso global del sitio (si hay contexto web) o el texto por defecto.
-        /// </summary>
-        private static string Texto(string clave, string porDefecto)
-        {
-            return (HttpContext.Current != null ? HttpContext.GetGlobalResourceObject("Resource", clave) as string : null) ?? porDefecto;
-        }
-
         private static StringBuilder FechasFinSemana(bool finSemanaNoReservable, IEnumerable<RESERVA_REPETICION> repeticiones)
         {
             StringBuilder fechas = new StringBuilder();
@@ -258,15 +254,15 @@ namespace RALVAVEX.GRSalas.BC
         {
             StringBuilder errores = new StringBuilder();
             if (idSala <= 0)
-                errores.Append(Li(Texto("SeleccionarSala", "Seleccione una sala")));
+                errores.Append(Li("Seleccione una sala."));
             if (fecha <= DateTime.MinValue)
-                errores.Append(Li(Texto("Val_FechaInicio", "La fecha de inicio es obligatoria")));
+                errores.Append(Li("La fecha de inicio es obligatoria."));
             if (horaIni == TimeSpan.MinValue)
-                errores.Append(Li(Texto("Val_HoraInicio", "La hora de inicio es obligatoria")));
+                errores.Append(Li("La hora de inicio es obligatoria."));
             if (horaFin == TimeSpan.MinValue)
-                errores.Append(Li(Texto("Val_HoraFin", "La hora de fin es obligatoria")));
+                errores.Append(Li("La hora de fin es obligatoria."));
             if (horaIni != TimeSpan.MinValue && horaFin != TimeSpan.MinValue && horaIni >= horaFin)
-                errores.Append(Li(Texto("Val_HoraInicioMayorHoraFin", "La hora de inicio debe ser anterior a la de fin")));
+                errores.Append(Li("La hora de inicio debe ser anterior a la hora de fin."));
             return errores;
         }
 
@@ -291,7 +287,7 @@ namespace RALVAVEX.GRSalas.BC
             }
             foreach (RESERVA_REPETICION rep in activas)
                 foreach (OCUPACION o in ocupadas.Where(o => o.ID_SALA == sala(rep) && o.FECHA.Date == rep.FECHA.Date && o.HORA_INI < rep.HORA_FIN && o.HORA_FIN > rep.HORA_INI))
-                    errores.Append(Li(string.Format("La sala ya está reservada el {0} de {1:hh\\:mm} a {2:hh\\:mm}", rep.FECHA.ToShortDateString(), o.HORA_INI, o.HORA_FIN)));
+                    errores.Append(Li(string.Format("La sala ya está reservada el {0} de {1:hh\\:mm} a {2:hh\\:mm}.", rep.FECHA.ToShortDateString(), o.HORA_INI, o.HORA_FIN)));
             return errores;
         }
 

@@ -40,7 +40,7 @@
         // Selección de horas en la rejilla de salas (Scripts/Horas.js): sala, fecha y horas al servidor.
         function SeleccionHoras(celdaInicio, celdaFin) {
             $('[id$=hiddenFecha]').val($('[id$=dpFechaInicio_TextBoxResultado]').val());
-            $('[id$=hiddenIdSala]').val(FilaCelda(celdaInicio).find('input[id$=txtIdSala]').val());
+            $('[id$=hiddenIdSala]').val(FilaCelda(celdaInicio).find('input[id*=txtIdSala]').val());
             $('[id$=hiddenHoraInicio]').val(HoraCelda(celdaInicio).split('/')[0]);
             $('[id$=hiddenHoraFin]').val(HoraCelda(celdaFin).split('/')[1]);
             EjecutarEvento('ActualizarSalaHorario', '');

@@ -1050,7 +1050,7 @@ public partial class Reserva : RALVAVEX.GRSalas.UI.PageBase
                 rr.HORA_INI = obj.HORA_INI;
                 rr.HORA_FIN = obj.HORA_FIN;
 
-                rr.SALA = CD_GrSalas.SALA.Single(s => s.ID_SALA == obj.ID_SALA);
+                rr.SALA = CD_GrSalas.SALA.SingleOrDefault(s => s.ID_SALA == obj.ID_SALA);
             }
         }
         catch (Exception ex)

@@ -7,7 +7,11 @@
     <style type="text/css">
         .leyenda .muestra { display: inline-block; width: 16px; margin-left: 10px; }
         .horario { overflow-x: auto; width: 1000px; }
-        .horario td { padding: 0; white-space: nowrap; }
+        .horario td { white-space: nowrap; }
+        .horario table.rejilla td td, .horario table.rejilla th td { padding: 0; border: 0; }
+        .filtro input.fecha { width: 90px; }
+        .filtro input.hora { width: 50px; }
+        #ToolbarEdicion_BotonReservar, #ToolbarEdicion_LinkReservar { display: none; }
         .hora-cabecera { width: 59px; font-size: 11px; text-align: left; }
         .celda-hora { height: 18px; cursor: pointer; user-select: none; }
     </style>
@@ -35,7 +39,7 @@
                 <span class="muestra" style="background-color: Green">&nbsp;</span> Libre
             </div>
             <div class="horario">
-                <asp:GridView ID="grdSalas" runat="server" CssClass="rejilla" AutoGenerateColumns="false" GridLines="None" RowStyle-CssClass="fila-sala"
+                <asp:GridView ID="grdSalas" runat="server" ClientIDMode="AutoID" CssClass="rejilla" AutoGenerateColumns="false" GridLines="None" RowStyle-CssClass="fila-sala"
                     OnRowDataBound="grdSalas_RowDataBound" OnSelectedIndexChanged="grdSalas_SelectedIndexChanged">
                     <Columns>
                         <asp:TemplateField HeaderText="Sala">

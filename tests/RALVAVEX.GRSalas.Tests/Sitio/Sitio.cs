@@ -51,6 +51,21 @@ namespace RALVAVEX.GRSalas.Tests
             cliente = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = true }) { BaseAddress = new Uri(SitioFixture.Url), Timeout = TimeSpan.FromMinutes(3) };
         }
 
+        private Navegador(HttpClient cliente)
+        {
+            this.cliente = cliente;
+        }
+
+        /// <summary>
+        /// Ventana emergente (iframe) abierta desde esta página: otra página en la misma sesión; esta conserva la suya.
+        /// </summary>
+        public Navegador Emergente(string url)
+        {
+            var emergente = new Navegador(cliente);
+            emergente.Get(url);
+            return emergente;
+        }
+
         public static Navegador Conectado(string email = SitioFixture.UsuarioEjemplo)
         {
             var n = new Navegador();
@@ -74,11 +89,13 @@ namespace RALVAVEX.GRSalas.Tests
             var valores = CamposFormulario();
             foreach (var c in campos)
             {
-                string nombre = valores.Keys.FirstOrDefault(k => k == c.Key || k.EndsWith("$" + c.Key)) ?? c.Key;
+                string nombre = valores.Keys.Concat(Regex.Matches(Html, "name=\"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value))
+                    .FirstOrDefault(k => k == c.Key || k.EndsWith("$" + c.Key)) ?? c.Key;
                 if (c.Value == null) valores.Remove(nombre); else valores[nombre] = c.Value;
             }
             string accion = WebUtility.HtmlDecode(Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value);
-            return Responder(cliente.PostAsync(new Uri(UrlActual, accion), new FormUrlEncodedContent(valores)).Result);
+            return Responder(cliente.PostAsync(new Uri(UrlActual, accion), new StringContent(string.Join("&", valores.Select(v => WebUtility.UrlEncode(v.Key) + "=" + WebUtility.UrlEncode(v.Value))),
+                System.Text.Encoding.UTF8, "application/x-www-form-urlencoded")).Result); // FormUrlEncodedContent no admite valores de más de 65519 caracteres
         }
 
         /// <summary>

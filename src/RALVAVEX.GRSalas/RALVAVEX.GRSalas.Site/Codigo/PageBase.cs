@@ -99,6 +99,16 @@ namespace RALVAVEX.GRSalas.UI
                 "MostrarMensaje('" + tipo + "','" + HttpUtility.JavaScriptStringEncode(mensaje) + "','" + ancho + "','" + alto + "');", true);
         }
 
+        /// <summary>
+        /// En Mono, ScriptManager.RegisterStartupScript no hace nada si la página no tiene ScriptManager: se añade uno al formulario.
+        /// </summary>
+        protected override void OnInit(EventArgs e)
+        {
+            base.OnInit(e);
+            if (Form != null && ScriptManager.GetCurrent(this) == null)
+                Form.Controls.AddAt(0, new ScriptManager { EnablePartialRendering = false });
+        }
+
         protected override void OnPreRender(EventArgs e)
         {
             base.OnPreRender(e);

@@ -13,19 +13,24 @@ var numCeldas;
 var colorSeleccionHoras = 'rgb(90, 140, 230)';
 var celdaComienzo = null;
 
+// DataList rptHora de la celda (Mono añade sufijos "_0" a los id: se buscan por contenido).
+function listaCelda(id) {
+    return $('#' + id).parents('[id*=rptHora]').first();
+}
+
 // Celdas de la fila de la celda indicada.
 function celdasFila(id) {
-    return $('#' + id).closest('[id$=rptHora]').find('[id$=pnl]');
+    return listaCelda(id).find('[onmousedown^=Principio]');
 }
 
 // Franja "HH:mm/HH:mm" de la celda.
 function HoraCelda(id) {
-    return $.trim($('#' + id).prevAll('[id$=lblHora]').first().text());
+    return $.trim($('#' + id).prevAll('[id*=lblHora]').first().text());
 }
 
 // Fila de la rejilla de salas que contiene la celda.
 function FilaCelda(id) {
-    return $('#' + id).closest('[id$=rptHora]').closest('tr');
+    return listaCelda(id).closest('tr');
 }
 
 // Devuelve a las celdas de la fila su color original.
