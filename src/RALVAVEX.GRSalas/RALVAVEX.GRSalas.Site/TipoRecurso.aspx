@@ -13,12 +13,13 @@
         <tr><td>Código</td><td><uc:Texto ID="txtCodigo" runat="server" /></td></tr>
         <tr><td>De baja</td><td><asp:CheckBox ID="chkBaja" runat="server" /></td></tr>
     </table>
-    <%-- Una descripción por idioma; descIdioma lleva la clave de recurso del nombre del idioma. --%>
+    <%-- Una descripción por idioma; descIdioma lleva la clave de recurso del nombre del idioma.
+         No hay imágenes de banderas en el repositorio: BanderasImageButton (su ToolTip lo pone el código) queda oculta. --%>
     <asp:GridView ID="grdDescripcion" runat="server" CssClass="rejilla" AutoGenerateColumns="false" GridLines="None" OnRowDataBound="grdDescripcion_RowDataBound">
         <Columns>
             <asp:TemplateField HeaderText="Idioma">
                 <ItemTemplate>
-                    <asp:Image ID="BanderasImageButton" runat="server" AlternateText='<%# Eval("IDIOMA.COD_IDIOMA") %>' />
+                    <asp:Image ID="BanderasImageButton" runat="server" CssClass="oculto" AlternateText='<%# Eval("IDIOMA.COD_IDIOMA") %>' />
                     <asp:Label ID="lblDescIdioma" runat="server" />
                     <asp:HiddenField ID="descIdioma" runat="server" Value='<%# Eval("IDIOMA.DESC_IDIOMA") %>' />
                     <asp:TextBox ID="txtID_IDIOMA" runat="server" CssClass="oculto" Text='<%# Eval("ID_IDIOMA") %>' />

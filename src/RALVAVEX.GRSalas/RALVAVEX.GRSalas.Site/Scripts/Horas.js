@@ -1,13 +1,15 @@
 // Selección de horas con el ratón en la rejilla de disponibilidad de salas (Reserva.aspx, SeleccionarSala.aspx).
 //
-// Uso: cada fila de la rejilla (grdSalas) tiene un DataList con ID "rptHora"; cada elemento del DataList tiene
-// un <asp:Label ID="lblHora"> con la franja "HH:mm/HH:mm" y, detrás, la celda <asp:Panel ID="pnl"> a la que el servidor
-// pone onmousedown="Principio('id')", onmouseup="Final('id')" y onmouseover="marcarCelda('id')";
-// el formulario lleva onmouseup="vaciarVariableComienzo();" y el servidor emite "numCeldas = N ;" (celdas por fila).
+// Marcado que espera: cada fila de la rejilla tiene un DataList con ID "rptHora" (se busca el antecesor cuyo id
+// contiene "rptHora": Mono añade sufijos "_0" a los id); cada elemento del DataList tiene un <asp:Label ID="lblHora">
+// con la franja "HH:mm/HH:mm" y, detrás (mismo padre), la celda <asp:Panel ID="pnl"> a la que el servidor pone
+// onmousedown="Principio('id')", onmouseup="Final('id')" y onmouseover="marcarCelda('id')".
+// El formulario lleva onmouseup="vaciarVariableComienzo();" y el servidor puede emitir "numCeldas = N ;" (celdas por fila).
 // Al soltar el ratón sobre una celda de la misma fila se llama a la función que define la página:
-//     SeleccionHoras(celdaInicio, celdaFin)    (ids de la primera y la última celda, en orden)
-// que puede usar HoraCelda(id) → "HH:mm/HH:mm" y FilaCelda(id) → fila (jQuery) de la rejilla de la celda.
+//     SeleccionHoras(celdaInicio, celdaFin)    (id de la primera y de la última celda, en orden)
+// que puede usar HoraCelda(id) → "HH:mm/HH:mm" y FilaCelda(id) → fila (jQuery) de la rejilla que contiene la celda.
 // colorSeleccionHoras: color con que se marcan las celdas mientras se arrastra (la página puede cambiarlo).
+// Necesita jQuery.
 
 var numCeldas;
 var colorSeleccionHoras = 'rgb(90, 140, 230)';
