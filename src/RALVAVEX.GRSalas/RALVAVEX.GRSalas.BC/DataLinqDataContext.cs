@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Npgsql;
+using RALVAVEX.GRSalas.BC.DAC;
 
 namespace RALVAVEX.GRSalas.BC
 {

@@ -13,7 +13,7 @@ using Ralsara.ExceptionManagement;
 
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("RALVAVEX.GRSalas.Tests")]
 
-namespace RALVAVEX.GRSalas.BC
+namespace RALVAVEX.GRSalas.BC.DAC
 {
     /// <summary>
     /// Acceso a datos común de las entidades: conexión "conex" y altas/modificaciones genéricas con Dapper.
@@ -154,7 +154,10 @@ namespace RALVAVEX.GRSalas.BC
 
         #endregion
     }
+}
 
+namespace RALVAVEX.GRSalas.BC
+{
     /// <summary>
     /// Resultado de una búsqueda: lista (ICollection, para los GridView paginados) que también es IQueryable.
     /// </summary>

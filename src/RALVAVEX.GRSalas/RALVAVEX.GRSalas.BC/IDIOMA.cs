@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Data;
 using Dapper;
+using RALVAVEX.GRSalas.BC.DAC;
 
 namespace RALVAVEX.GRSalas.BC
 {

@@ -1,6 +1,7 @@
 using System.Data;
 using System.Linq;
 using Dapper;
+using RALVAVEX.GRSalas.BC.DAC;
 
 namespace RALVAVEX.GRSalas.BC
 {

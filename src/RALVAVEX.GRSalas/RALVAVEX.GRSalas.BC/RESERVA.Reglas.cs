@@ -4,12 +4,11 @@ using System.Configuration;
 using System.Data;
 using System.Linq;
 using System.Linq.Dynamic;
-using System.Net.Mail;
 using System.Text;
-using System.Web;
 using Dapper;
-using Ralsara.Email;
 using Ralsara.ExceptionManagement;
+using RALVAVEX.GRSalas.BC.DAC;
+using RALVAVEX.GRSalas.BC.GEST;
 
 namespace RALVAVEX.GRSalas.BC
 {
@@ -370,33 +369,7 @@ namespace RALVAVEX.GRSalas.BC
             string cuerpo = string.Format("Su reserva \"{0}\" de la sala {1} para el día {2:dd/MM/yyyy} de {3:hh\\:mm} a {4:hh\\:mm} ha sido {5}.",
                 DESCRIPCION, sala, repeticion.FECHA, repeticion.HORA_INI, repeticion.HORA_FIN, texto);
             foreach (string email in new[] { EMAIL_SOLICITANTE, EMAIL_PETICIONARIO }.Where(e => !string.IsNullOrEmpty(e)).Distinct(StringComparer.OrdinalIgnoreCase))
-                EnviarCorreo(email, asunto, cuerpo);
-        }
-
-        /// <summary>
-        /// Envía un correo; si falla, anota el error en Session["listadoErrores"], que muestra la página principal.
-        /// </summary>
-        private static void EnviarCorreo(string para, string asunto, string cuerpo)
-        {
-            try
-            {
-                smtpMail correo = new smtpMail(ConfigurationManager.AppSettings["SmtpUsuario"], ConfigurationManager.AppSettings["SmtpPw"], ConfigurationManager.AppSettings["ServidorSmtp"]);
-                correo.To.Add(new MailAddress(para));
-                correo.From = new MailAddress(ConfigurationManager.AppSettings["ErrorMailEmisor"]);
-                correo.Subject = asunto;
-                correo.Body = cuerpo;
-                correo.SendMail();
-            }
-            catch (Exception ex)
-            {
-                if (HttpContext.Current != null && HttpContext.Current.Session != null)
-                {
-                    List<string> errores = HttpContext.Current.Session["listadoErrores"] as List<string> ?? new List<string>();
-                    // El aviso se escribe en una cadena JavaScript entre comillas simples
-                    errores.Add((para + ": " + ex.Message).Replace("'", " ").Replace("\r", " ").Replace("\n", " "));
-                    HttpContext.Current.Session["listadoErrores"] = errores;
-                }
-            }
+                GestorCorreo.Enviar(email, asunto, cuerpo);
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Dapper;
+using RALVAVEX.GRSalas.BC.DAC;
 
 namespace RALVAVEX.GRSalas.BC
 {

@@ -4,6 +4,7 @@ using System.Data.Linq;
 using System.Linq;
 using System.Linq.Dynamic;
 using Dapper;
+using RALVAVEX.GRSalas.BC.DAC;
 
 namespace RALVAVEX.GRSalas.BC
 {

@@ -3,6 +3,7 @@ using System.Data;
 using System.Linq;
 using System.Linq.Dynamic;
 using Dapper;
+using RALVAVEX.GRSalas.BC.DAC;
 
 namespace RALVAVEX.GRSalas.BC
 {

@@ -4,7 +4,9 @@
         .celda { height: 18px; cursor: pointer; user-select: none; }
         .celda span { display: block; height: 18px; overflow: hidden; }
         .horas .hora { display: inline-block; width: 59px; font-size: 11px; }
-        .horas td, .nombres td { height: 20px; padding: 0 4px; }
+        table.horas th, table.horas td { height: 22px; padding: 0; text-align: left; }
+        table.horas td td { border: 0; height: 18px; }
+        table.nombres td { height: 22px; padding: 0 4px; }
         .leyenda span { display: inline-block; width: 16px; }
         #listaPersonas { position: absolute; display: none; background: #fff; border: 1px solid #888; max-height: 200px; overflow-y: auto; z-index: 10; }
         #listaPersonas div { padding: 2px 6px; cursor: pointer; }

@@ -11,6 +11,7 @@ namespace RALVAVEX.GRSalas.Tests
         {
             Navegador n = Navegador.Conectado();
             Assert.EndsWith("/Default.aspx", n.UrlActual.AbsolutePath);
+            Assert.Contains("value=\"Nueva reserva\"", n.Html);
         }
 
         [Fact]

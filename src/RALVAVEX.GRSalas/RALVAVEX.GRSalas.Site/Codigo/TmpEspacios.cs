@@ -1,2 +1,0 @@
-namespace RALVAVEX.GRSalas.BC.GEST { class TmpG {} }
-namespace RALVAVEX.GRSalas.BC.DAC { class TmpD {} }
