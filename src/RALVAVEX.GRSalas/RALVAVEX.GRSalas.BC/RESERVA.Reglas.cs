@@ -152,6 +152,7 @@ namespace RALVAVEX.GRSalas.BC
                 cn.Execute("UPDATE RESERVA_REPETICION_TIPO_RECURSO SET GESTIONADO = TRUE WHERE ID_RESERVA = @ID_RESERVA AND ID_REPETICION = @ID_REPETICION AND ID_TIPO_RECURSO = @ID_TIPO_RECURSO",
                     new { ID_RESERVA, recurso.ID_REPETICION, recurso.ID_TIPO_RECURSO });
             }
+            AvisarSolicitante("GRSalas: recurso gestionado", string.Format("El recurso pedido para su reserva \"{0}\" ya está gestionado.", DESCRIPCION));
         }
 
         /// <summary>
@@ -354,6 +355,24 @@ namespace RALVAVEX.GRSalas.BC
         }
 
         /// <summary>
+        /// Avisa por correo al responsable de la sala de las repeticiones pendientes de su aprobación y a los responsables
+        /// de los tipos de recurso pedidos.
+        /// </summary>
+        private void AvisarResponsables()
+        {
+            if (SALA == null)
+                return;
+            string asunto = "GRSalas: reserva \"" + DESCRIPCION + "\" de la sala " + SALA.DESC_SALA;
+            if (!string.IsNullOrEmpty(SALA.EMAIL_RESPONSABLE) && RESERVA_REPETICION.Any(r => r.ESTADO == 'P'))
+                GestorCorreo.Enviar(SALA.EMAIL_RESPONSABLE, asunto + " pendiente de aprobación",
+                    string.Format("La reserva \"{0}\" de {1} desde el {2:dd/MM/yyyy} está pendiente de su aprobación.", DESCRIPCION, NOMBRE_SOLICITANTE, FECHA_INI));
+            foreach (string email in SALA.SALA_TIPO_RECURSO.Where(t => RESERVA_TIPO_RECURSO.Any(r => r.ID_TIPO_RECURSO == t.ID_TIPO_RECURSO))
+                .Select(t => t.EMAIL_RESPONSABLE).Where(e => !string.IsNullOrEmpty(e)).Distinct(StringComparer.OrdinalIgnoreCase))
+                GestorCorreo.Enviar(email, asunto + ": recursos solicitados",
+                    string.Format("La reserva \"{0}\" de {1} desde el {2:dd/MM/yyyy} solicita recursos que usted gestiona.", DESCRIPCION, NOMBRE_SOLICITANTE, FECHA_INI));
+        }
+
+        /// <summary>
         /// Guarda el nuevo estado de la repetición y lo comunica por correo al solicitante (y al peticionario).
         /// </summary>
         private void CambiarEstado(RESERVA_REPETICION repeticion, char estado, string texto)
@@ -368,6 +387,14 @@ namespace RALVAVEX.GRSalas.BC
             string asunto = "GRSalas: reserva " + texto;
             string cuerpo = string.Format("Su reserva \"{0}\" de la sala {1} para el día {2:dd/MM/yyyy} de {3:hh\\:mm} a {4:hh\\:mm} ha sido {5}.",
                 DESCRIPCION, sala, repeticion.FECHA, repeticion.HORA_INI, repeticion.HORA_FIN, texto);
+            AvisarSolicitante(asunto, cuerpo);
+        }
+
+        /// <summary>
+        /// Envía el correo al solicitante y al peticionario de la reserva.
+        /// </summary>
+        private void AvisarSolicitante(string asunto, string cuerpo)
+        {
             foreach (string email in new[] { EMAIL_SOLICITANTE, EMAIL_PETICIONARIO }.Where(e => !string.IsNullOrEmpty(e)).Distinct(StringComparer.OrdinalIgnoreCase))
                 GestorCorreo.Enviar(email, asunto, cuerpo);
         }

@@ -148,6 +148,7 @@ namespace RALVAVEX.GRSalas.BC
             if (Validar(true))
             {
                 GuardarDatos();
+                AvisarResponsables();
             }
         }
 
