@@ -99,6 +99,18 @@ namespace RALVAVEX.GRSalas.Tests
         }
 
         /// <summary>
+        /// Envía el formulario de la página actual con sus campos, los indicados y un fichero en el campo de tipo file indicado.
+        /// </summary>
+        public string Subir(string campoFichero, string nombreFichero, byte[] fichero, IDictionary<string, string> campos)
+        {
+            var datos = new MultipartFormDataContent();
+            foreach (var c in CamposFormulario().Concat(campos))
+                datos.Add(new StringContent(c.Value), c.Key);
+            datos.Add(new ByteArrayContent(fichero), campoFichero, nombreFichero);
+            return Responder(cliente.PostAsync(UrlActual, datos).Result);
+        }
+
+        /// <summary>
         /// Evento de cliente por los campos __EVENTTARGET_FNC / __EVENTARGUMENT_FNC.
         /// </summary>
         public string Evento(string destino, string argumento = "", IDictionary<string, string> campos = null)
