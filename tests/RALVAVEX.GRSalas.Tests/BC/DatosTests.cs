@@ -11,6 +11,7 @@ namespace RALVAVEX.GRSalas.Tests.BC
     /// <summary>
     /// Capa de datos: las entidades se guardan y se vuelven a leer de PostgreSQL con sus hijos; búsquedas y borrados.
     /// </summary>
+    [Collection("Sitio")]
     public class DatosTests
     {
         private static string Unico() => Guid.NewGuid().ToString("N").Substring(0, 10);

@@ -14,6 +14,7 @@ namespace RALVAVEX.GRSalas.Tests.BC
     /// <summary>
     /// Reglas de reserva (RESERVA.Reglas, SALA.Disponibilidad) contra la base de datos grsalas.
     /// </summary>
+    [Collection("Sitio")]
     public class ReglasTests
     {
         private static readonly DateTime Lunes = new DateTime(2031, 3, 3);

@@ -11,7 +11,7 @@ using Xunit;
 namespace RALVAVEX.GRSalas.Tests
 {
     /// <summary>
-    /// Levanta el sitio con el script de arranque del proyecto (una vez para todas las pruebas).
+    /// Levanta el sitio y su base de datos con el script de arranque del proyecto (una vez para todas las pruebas).
     /// </summary>
     public class SitioFixture
     {
