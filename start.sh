@@ -14,7 +14,7 @@ mkdir -p "$RUN"
 escucha() { (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
 
 # 1. Compilación
-[ "${GRSALAS_SIN_COMPILAR:-}" = 1 ] || dotnet build "$SITE" -nologo -v q
+dotnet build "$SITE" -nologo -v q
 
 # 2. Base de datos
 if ! escucha 5432; then

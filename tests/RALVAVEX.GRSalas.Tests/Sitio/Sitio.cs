@@ -24,7 +24,6 @@ namespace RALVAVEX.GRSalas.Tests
             while (!File.Exists(Path.Combine(dir, "start.sh")))
                 dir = Path.GetDirectoryName(dir);
             var inicio = new ProcessStartInfo("bash", "start.sh") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-            inicio.EnvironmentVariables["GRSALAS_SIN_COMPILAR"] = "1";
             using (Process p = Process.Start(inicio))
             {
                 string salida = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
