@@ -96,6 +96,21 @@ namespace RALVAVEX.GRSalas.BC.DAC
         }
 
         /// <summary>
+        /// Alta de la entidad si su clave serial vale 0; si no, modificación.
+        /// </summary>
+        internal static void Guardar(IDbConnection c, object entidad, string serial)
+        {
+            if ((int)entidad.GetType().GetProperty(serial).GetValue(entidad) == 0)
+            {
+                Insertar(c, entidad, serial);
+            }
+            else
+            {
+                Actualizar(c, entidad, serial);
+            }
+        }
+
+        /// <summary>
         /// Actualiza todas las columnas de la entidad salvo las de la clave.
         /// </summary>
         internal static void Actualizar(IDbConnection c, object entidad, params string[] claves)

@@ -130,14 +130,7 @@ namespace RALVAVEX.GRSalas.BC
                           (ID_TIME_ZONE > 0, "La zona horaria es obligatoria"));
             using (IDbConnection c = Datos.Conexion())
             {
-                if (ID_EDIFICIO == 0)
-                {
-                    Datos.Insertar(c, this, "ID_EDIFICIO");
-                }
-                else
-                {
-                    Datos.Actualizar(c, this, "ID_EDIFICIO");
-                }
+                Datos.Guardar(c, this, "ID_EDIFICIO");
             }
         }
 

@@ -205,14 +205,7 @@ namespace RALVAVEX.GRSalas.BC
             using (IDbConnection c = Datos.Conexion())
             using (IDbTransaction t = c.BeginTransaction())
             {
-                if (ID_SALA == 0)
-                {
-                    Datos.Insertar(c, this, "ID_SALA");
-                }
-                else
-                {
-                    Datos.Actualizar(c, this, "ID_SALA");
-                }
+                Datos.Guardar(c, this, "ID_SALA");
                 c.Execute("DELETE FROM SALA_TIPO_RECURSO WHERE ID_SALA = @ID_SALA", new { ID_SALA });
                 foreach (SALA_TIPO_RECURSO r in SALA_TIPO_RECURSO)
                 {

@@ -113,14 +113,7 @@ namespace RALVAVEX.GRSalas.BC
             using (IDbConnection c = Datos.Conexion())
             using (IDbTransaction t = c.BeginTransaction())
             {
-                if (ID_TIPO_RECURSO == 0)
-                {
-                    Datos.Insertar(c, this, "ID_TIPO_RECURSO");
-                }
-                else
-                {
-                    Datos.Actualizar(c, this, "ID_TIPO_RECURSO");
-                }
+                Datos.Guardar(c, this, "ID_TIPO_RECURSO");
                 c.Execute("DELETE FROM TIPO_RECURSO_IDIOMA WHERE ID_TIPO_RECURSO = @ID_TIPO_RECURSO", new { ID_TIPO_RECURSO });
                 foreach (TIPO_RECURSO_IDIOMA d in TIPO_RECURSO_IDIOMA)
                 {

@@ -104,14 +104,7 @@ namespace RALVAVEX.GRSalas.BC
             {
                 Datos.Validar((!c.ExecuteScalar<bool>("SELECT EXISTS (SELECT 1 FROM USUARIO WHERE LOWER(EMAIL) = LOWER(@EMAIL) AND ID_USUARIO <> @ID_USUARIO)",
                                                       new { EMAIL, ID_USUARIO }), "Ya existe un usuario con ese e-mail"));
-                if (ID_USUARIO == 0)
-                {
-                    Datos.Insertar(c, this, "ID_USUARIO");
-                }
-                else
-                {
-                    Datos.Actualizar(c, this, "ID_USUARIO");
-                }
+                Datos.Guardar(c, this, "ID_USUARIO");
             }
         }
 
