@@ -1,6 +1,6 @@
 // Stand-in de Ralsara.Email (librería compartida del fabricante, no disponible): envía con System.Net.Mail según
 // <system.net><mailSettings> del web.config (que el SmtpClient de Mono no lee por sí mismo); una carpeta de recogida
-// relativa se toma bajo la carpeta de la aplicación.
+// relativa se toma bajo la carpeta de la aplicación. El cuerpo se envía como HTML.
 using System;
 using System.Configuration;
 using System.IO;
@@ -12,7 +12,7 @@ namespace Ralsara.Email
 {
     public class smtpMail
     {
-        private readonly MailMessage mensaje = new MailMessage();
+        private readonly MailMessage mensaje = new MailMessage { IsBodyHtml = true };
         private readonly string usuario, password, servidor;
 
         public smtpMail(string usuario, string password, string servidor)

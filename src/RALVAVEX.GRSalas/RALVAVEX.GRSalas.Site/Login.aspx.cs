@@ -25,6 +25,7 @@ public partial class Login : PageBase
         string token = servicio.IniciaSesion(usuario.EMAIL);
         PREFERENCIAS preferencias = new PREFERENCIAS(usuario.EMAIL);
 
+        Session.Clear();
         Session["USUARIO_SESION"] = usuario;
         Session["ID_TOKEN_SESION"] = token;
         Session["PAISES_SESION"] = servicio.BuscaPaises(token);

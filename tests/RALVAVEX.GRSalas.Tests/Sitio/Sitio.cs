@@ -18,11 +18,17 @@ namespace RALVAVEX.GRSalas.Tests
         public const string Url = "http://127.0.0.1:8080/";
         public const string UsuarioEjemplo = "ana.garcia@grsalas.es";
 
+        /// <summary>
+        /// Carpeta raíz del proyecto (la de start.sh).
+        /// </summary>
+        public static string Raiz { get; private set; }
+
         public SitioFixture()
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(dir, "start.sh")))
                 dir = Path.GetDirectoryName(dir);
+            Raiz = dir;
             var inicio = new ProcessStartInfo("bash", "start.sh") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             using (Process p = Process.Start(inicio))
             {
@@ -43,6 +49,7 @@ namespace RALVAVEX.GRSalas.Tests
     {
         private readonly HttpClient cliente;
         public string Html { get; private set; }
+        public HttpStatusCode Estado { get; private set; }
         public Uri UrlActual { get; private set; }
 
         public Navegador()
@@ -159,6 +166,7 @@ namespace RALVAVEX.GRSalas.Tests
         private string Responder(HttpResponseMessage respuesta)
         {
             UrlActual = respuesta.RequestMessage.RequestUri;
+            Estado = respuesta.StatusCode;
             Html = respuesta.Content.ReadAsStringAsync().Result;
             return Html;
         }

@@ -9,8 +9,13 @@ public class Global : HttpApplication
     protected void Application_Error(object sender, EventArgs e)
     {
         Exception ex = Server.GetLastError();
-        if (ex is HttpUnhandledException && ex.InnerException != null)
-            ex = ex.InnerException;
+        // Un fichero que no existe responde 404, como el servidor web: no es un error de la aplicación
+        if (ex is HttpException && ((HttpException)ex).GetHttpCode() == 404)
+        {
+            Server.ClearError();
+            Response.StatusCode = 404;
+            return;
+        }
         if (Context.Session != null)
             Session["__LAST_ERROR__"] = ex;
         else

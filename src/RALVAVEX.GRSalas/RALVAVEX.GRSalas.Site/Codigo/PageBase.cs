@@ -41,7 +41,7 @@ namespace RALVAVEX.GRSalas.UI
         public void CompruebaUsuario()
         {
             if (Session["USUARIO_SESION"] == null)
-                Response.Redirect("Login.aspx", true);
+                Response.Redirect("~/Login.aspx", true);
         }
 
         /// <summary>
