@@ -81,10 +81,11 @@ namespace RALVAVEX.GRSalas.BC
         #region "Métodos"
 
         /// <summary>
-        /// Guarda (alta o modificación) las preferencias del usuario EMAIL_USUARIO.
+        /// Guarda (alta o modificación) las preferencias del usuario EMAIL_USUARIO; el edificio es obligatorio.
         /// </summary>
         public void Guardar()
         {
+            Datos.Validar((ID_EDIFICIO > 0, "El edificio es obligatorio"));
             Datos.Ejecutar(
                 @"INSERT INTO PREFERENCIAS (EMAIL_USUARIO, ID_EDIFICIO, ID_SALA, ID_TIME_ZONE, ID_IDIOMA)
                   VALUES (@EMAIL_USUARIO, NULLIF(@ID_EDIFICIO, 0), NULLIF(@ID_SALA, 0), NULLIF(@ID_TIME_ZONE, 0), NULLIF(@ID_IDIOMA, 0))

@@ -83,10 +83,14 @@ namespace RALVAVEX.GRSalas.Tests
         }
 
         [Fact]
-        public void SalirVuelveAlInicioSinGuardar()
+        public void SinEdificioNoGuardaYSalirVuelveAlInicio()
         {
             string email = DatosPrueba.NuevoUsuario();
             Navegador n = Navegador.Conectado(email);
+            n.Get("Preferencia.aspx");
+            n.PostBack("ToolbarEdicion$LinkGuardar", "", new Dictionary<string, string> { { "cboIdioma", IDIOMA.Lista()[0].ID_IDIOMA.ToString() } });
+            Assert.Contains("El edificio es obligatorio", n.Html);
+
             n.Get("Preferencia.aspx");
             n.PostBack("ToolbarEdicion$LinkSalir");
             Assert.EndsWith("/Default.aspx", n.UrlActual.AbsolutePath);
