@@ -80,6 +80,7 @@ public partial class Sala : PageBase
                 idSala = Convert.ToInt32(PageBase.GetSessionObject("ID"));
             }
             Session.Remove("ID");
+            Session.Remove("FicheroSubido");
 
             if (idSala == 0 && this.txtCodigo.Text == string.Empty)
             {

@@ -10,6 +10,7 @@
         <div class="contenido">
             <asp:FileUpload ID="fupFoto" runat="server" accept="image/*" />
             <asp:Button ID="btnSubir" runat="server" Text="Subir" OnClick="btnSubir_Click" />
+            <input type="button" value="Cerrar" onclick="window.parent.$.modal.close();" />
         </div>
     </form>
 </body>

@@ -208,7 +208,8 @@ namespace RALVAVEX.GRSalas.Tests
         public void EditaDatosFotoYRecursosConSuAprobador()
         {
             int recurso = TipoRecursoTests.NuevoTipoRecurso("Recurso " + marca);
-            int id = NuevaSala(Edificio(), marca + "E", 'E');
+            EDIFICIO e = Edificio();
+            int id = NuevaSala(e, marca + "E", 'E');
             Navegador n = AbrirSala(id);
             byte[] imagen = { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 };
             SubirFoto(n, imagen);
@@ -229,6 +230,12 @@ namespace RALVAVEX.GRSalas.Tests
             SALA_TIPO_RECURSO r = Assert.Single(leida.SALA_TIPO_RECURSO);
             Assert.Equal(recurso, r.ID_TIPO_RECURSO);
             Assert.Equal("joao.silva@grsalas.pt", r.EMAIL_RESPONSABLE);
+
+            // Una sala nueva guardada sin elegir foto no se lleva la de la sala abierta antes
+            n.PostBack("LinkNuevo");
+            n.PostBack("cboPais", "", new Dictionary<string, string> { { "cboPais", "34" } });
+            n.PostBack("LinkGuardar", "", new Dictionary<string, string> { { "txtNombre$textBoxResultado", marca + "F" }, { "cboEdificio", e.ID_EDIFICIO.ToString() }, { "cboTipoSala", "N" } });
+            Assert.Null(new SALA(SALA.Listar(marca + "F", null, null, null, null, false, null, null, "Codigo").Single().Codigo).IMAGEN);
         }
 
         [Fact]
