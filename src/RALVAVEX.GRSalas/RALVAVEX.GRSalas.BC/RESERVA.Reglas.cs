@@ -23,7 +23,8 @@ namespace RALVAVEX.GRSalas.BC
         /// Valida la reserva (sala, fecha, horas y solapes con otras reservas de la sala en cada repetición).
         /// </summary>
         /// <param name="guardar">true al guardar: quita antes las repeticiones en fin de semana si la sala no es reservable
-        /// en fin de semana (el usuario ya lo ha aceptado) y, si la sala no requiere aprobación, da por aceptadas las pendientes</param>
+        /// en fin de semana (el usuario ya lo ha aceptado; REPETICIONES y FECHA_FIN pasan a ser las de las que quedan) y deja
+        /// las no canceladas pendientes si la sala requiere aprobación, o aceptadas si no</param>
         public bool Validar(bool guardar)
         {
             StringBuilder errores = ValidarCampos(ID_SALA, FECHA_INI, HORA_INI, HORA_FIN);
@@ -37,15 +38,19 @@ namespace RALVAVEX.GRSalas.BC
                         RESERVA_REPETICION.Remove(rep);
                     if (RESERVA_REPETICION.Count == 0)
                         errores.Append(Li("La sala no se puede reservar en fin de semana."));
+                    else
+                    {
+                        REPETICIONES = RESERVA_REPETICION.Count;
+                        FECHA_FIN = RESERVA_REPETICION.Max(r => r.FECHA);
+                    }
                 }
                 errores.Append(ValidarSolapes(RESERVA_REPETICION.ToList(), 0));
             }
             if (errores.Length > 0)
                 throw new BusinessException("<UL>" + errores + "</UL>");
-            // Solo las salas de formación o especiales con responsable (que no es el solicitante) requieren su aprobación
-            if (guardar && !((SALA.TIPO_SALA == 'F' || SALA.TIPO_SALA == 'E') && !string.IsNullOrWhiteSpace(SALA.EMAIL_RESPONSABLE) && !SALA.EMAIL_RESPONSABLE.Equals(EMAIL_SOLICITANTE)))
-                foreach (RESERVA_REPETICION rep in RESERVA_REPETICION.Where(r => r.ESTADO == 'P'))
-                    rep.ESTADO = 'A';
+            if (guardar)
+                foreach (RESERVA_REPETICION rep in RESERVA_REPETICION.Where(r => r.ESTADO != 'C'))
+                    rep.ESTADO = RequiereAprobacion(SALA) ? 'P' : 'A';
             return true;
         }
 
@@ -170,6 +175,8 @@ namespace RALVAVEX.GRSalas.BC
             }
             if (errores.Length > 0)
                 throw new BusinessException("<UL>" + errores + "</UL>");
+            if (repeticion.ESTADO != 'C')
+                repeticion.ESTADO = RequiereAprobacion(repeticion.SALA) ? 'P' : 'A';
 
             // Se sustituye la fila de la repetición (sus recursos y asistentes se borran en cascada y se insertan de nuevo)
             using (IDbConnection cn = Datos.Conexion())
@@ -181,6 +188,8 @@ namespace RALVAVEX.GRSalas.BC
                 InsertarRepeticion(cn, repeticion);
                 tr.Commit();
             }
+            if (repeticion.ESTADO == 'P')
+                AvisarAprobacion(repeticion.SALA, repeticion.FECHA);
         }
 
         /// <summary>
@@ -227,6 +236,14 @@ namespace RALVAVEX.GRSalas.BC
         #endregion
 
         #region "Métodos privados"
+
+        /// <summary>
+        /// Solo las salas de formación o especiales con responsable (que no es el solicitante) requieren su aprobación.
+        /// </summary>
+        private bool RequiereAprobacion(SALA sala)
+        {
+            return (sala.TIPO_SALA == 'F' || sala.TIPO_SALA == 'E') && !string.IsNullOrWhiteSpace(sala.EMAIL_RESPONSABLE) && !sala.EMAIL_RESPONSABLE.Equals(EMAIL_SOLICITANTE);
+        }
 
         private static bool EsFinSemana(DateTime fecha)
         {
@@ -363,13 +380,22 @@ namespace RALVAVEX.GRSalas.BC
             if (SALA == null)
                 return;
             string asunto = "GRSalas: reserva \"" + DESCRIPCION + "\" de la sala " + SALA.DESC_SALA;
-            if (!string.IsNullOrEmpty(SALA.EMAIL_RESPONSABLE) && RESERVA_REPETICION.Any(r => r.ESTADO == 'P'))
-                GestorCorreo.Enviar(SALA.EMAIL_RESPONSABLE, asunto + " pendiente de aprobación",
-                    string.Format("La reserva \"{0}\" de {1} desde el {2:dd/MM/yyyy} está pendiente de su aprobación.", DESCRIPCION, NOMBRE_SOLICITANTE, FECHA_INI));
+            if (RESERVA_REPETICION.Any(r => r.ESTADO == 'P'))
+                AvisarAprobacion(SALA, FECHA_INI);
             foreach (string email in SALA.SALA_TIPO_RECURSO.Where(t => RESERVA_TIPO_RECURSO.Any(r => r.ID_TIPO_RECURSO == t.ID_TIPO_RECURSO))
                 .Select(t => t.EMAIL_RESPONSABLE).Where(e => !string.IsNullOrEmpty(e)).Distinct(StringComparer.OrdinalIgnoreCase))
                 GestorCorreo.Enviar(email, asunto + ": recursos solicitados",
                     string.Format("La reserva \"{0}\" de {1} desde el {2:dd/MM/yyyy} solicita recursos que usted gestiona.", DESCRIPCION, NOMBRE_SOLICITANTE, FECHA_INI));
+        }
+
+        /// <summary>
+        /// Avisa por correo al responsable de la sala de que la reserva desde la fecha indicada está pendiente de su aprobación.
+        /// </summary>
+        private void AvisarAprobacion(SALA sala, DateTime fecha)
+        {
+            if (!string.IsNullOrEmpty(sala.EMAIL_RESPONSABLE))
+                GestorCorreo.Enviar(sala.EMAIL_RESPONSABLE, "GRSalas: reserva \"" + DESCRIPCION + "\" de la sala " + sala.DESC_SALA + " pendiente de aprobación",
+                    string.Format("La reserva \"{0}\" de {1} desde el {2:dd/MM/yyyy} está pendiente de su aprobación.", DESCRIPCION, NOMBRE_SOLICITANTE, fecha));
         }
 
         /// <summary>

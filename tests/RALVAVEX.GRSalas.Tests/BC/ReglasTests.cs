@@ -74,14 +74,17 @@ namespace RALVAVEX.GRSalas.Tests.BC
         [Fact]
         public void FinDeSemanaNoReservableSeAvisaYSusFechasNoSeGuardan()
         {
-            RESERVA r = NuevaReserva(NuevaSala(finDeSemana: false), new DateTime(2031, 3, 7), 9, 10, 4);
+            RESERVA r = NuevaReserva(NuevaSala(finDeSemana: false), new DateTime(2031, 3, 6), 9, 10, 4);
             bool noReservable = false;
             string aviso = r.ValidarFinesSemanaNoReservables(ref noReservable).ToString();
             Assert.True(noReservable);
             Assert.Equal(new DateTime(2031, 3, 8).ToShortDateString() + ", " + new DateTime(2031, 3, 9).ToShortDateString(), aviso);
 
             r.Guardar();
-            Assert.Equal(new[] { "2031-03-07", "2031-03-10" }, Repeticiones(r.ID_RESERVA, "FECHA::text"));
+            Assert.Equal(new[] { "2031-03-06", "2031-03-07" }, Repeticiones(r.ID_RESERVA, "FECHA::text"));
+            // La serie cuenta y termina con las fechas que quedan
+            using (var c = Bd())
+                Assert.Equal("2 2031-03-07", c.QuerySingle<string>("SELECT REPETICIONES || ' ' || FECHA_FIN::text FROM RESERVA WHERE ID_RESERVA = @id", new { id = r.ID_RESERVA }));
         }
 
         [Theory]
@@ -128,6 +131,29 @@ namespace RALVAVEX.GRSalas.Tests.BC
             Assert.Equal(0, RESERVA.Listar_ReservasSalaResponsable(responsable, "Fecha").Count());
             string carpeta = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Correo");
             Assert.Equal(2, Directory.GetFiles(carpeta, "*.eml").Count(f => File.ReadAllText(f).Contains(solicitante)));
+        }
+
+        [Fact]
+        public void LlevarLaReservaOUnaRepeticionAUnaSalaConAprobacionLaDejaPendienteYAvisaAlResponsable()
+        {
+            string responsable = "resp" + Guid.NewGuid().ToString("N") + "@grsalas.es";
+            int conAprobacion = NuevaSala(responsable: responsable);
+            RESERVA r = NuevaReserva(NuevaSala(), Lunes, 9, 10, 2);
+            r.Guardar();
+
+            RESERVA_REPETICION rep = RESERVA.ObtenerRepeticion(r.ID_RESERVA, 2);
+            rep.SALA = new SALA(conAprobacion);
+            rep.RESERVA.GuardarRepeticion(rep);
+            Assert.Equal(new[] { "A", "P" }, Repeticiones(r.ID_RESERVA, "ESTADO"));
+
+            RESERVA leida = new RESERVA(r.ID_RESERVA);
+            leida.SALA = new SALA(conAprobacion);
+            foreach (RESERVA_REPETICION x in leida.RESERVA_REPETICION)
+                x.SALA = leida.SALA;
+            leida.Guardar();
+            Assert.Equal(new[] { "P", "P" }, Repeticiones(r.ID_RESERVA, "ESTADO"));
+            string carpeta = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Correo");
+            Assert.Equal(2, Directory.GetFiles(carpeta, "*.eml").Count(f => File.ReadAllText(f).Contains(responsable)));
         }
 
         [Fact]
