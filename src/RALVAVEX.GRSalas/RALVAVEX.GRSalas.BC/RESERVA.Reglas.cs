@@ -27,6 +27,9 @@ namespace RALVAVEX.GRSalas.BC
         /// las no canceladas pendientes si la sala requiere aprobación, o aceptadas si no</param>
         public bool Validar(bool guardar)
         {
+            // Con solo ID_SALA, se carga la sala (fin de semana, aprobación y avisos dependen de ella)
+            if (SALA == null && ID_SALA > 0)
+                SALA = new SALA(ID_SALA);
             StringBuilder errores = ValidarCampos(ID_SALA, FECHA_INI, HORA_INI, HORA_FIN);
             if (errores.Length == 0)
             {
@@ -165,6 +168,9 @@ namespace RALVAVEX.GRSalas.BC
         /// </summary>
         public void GuardarRepeticion(RESERVA_REPETICION repeticion)
         {
+            // Con solo ID_SALA, se carga la sala (fin de semana, aprobación y aviso dependen de ella)
+            if (repeticion.SALA == null && repeticion.ID_SALA > 0)
+                repeticion.SALA = new SALA(repeticion.ID_SALA);
             StringBuilder errores = ValidarCampos(repeticion.ID_SALA, repeticion.FECHA, repeticion.HORA_INI, repeticion.HORA_FIN);
             if (errores.Length == 0)
             {

@@ -348,9 +348,13 @@ public partial class BuscarEdificio : PageBase
                 }
                 StrOrden = StrOrden + " " + StrOrdenSentido;
 
-                grdBuscar.PageIndex = objFiltroEdificio.PageIndex;
-                
                 BuscarDatos(StrOrden);
+
+                // BuscarDatos vuelve a la primera página y a la ordenación por defecto: se restablecen las del filtro
+                PageBase.SetSessionObject("OrdenadoPorAnterior", objFiltroEdificio.OrderColumn);
+                PageBase.SetSessionObject("IsAscending", StrOrdenSentido);
+                grdBuscar.PageIndex = objFiltroEdificio.PageIndex;
+                grdBuscar.DataBind();
                 PageBase.SetSessionObject("FiltroAnterior", null);
             }
         }
@@ -479,7 +483,7 @@ public partial class BuscarEdificio : PageBase
                     if (idPais != string.Empty)
                     {
                         DatoPais[] DatosPais = (DatoPais[])PageBase.GetSessionObject("PAISES_SESION");
-                        string DESC_PAIS = DatosPais.Where(R => R.ID_PAIS == int.Parse(idPais)).FirstOrDefault().DESC_PAIS;
+                        string DESC_PAIS = (DatosPais ?? new DatoPais[0]).Where(R => R.ID_PAIS == int.Parse(idPais)).Select(R => R.DESC_PAIS).FirstOrDefault();
 
                         ((TextBox)e.Row.FindControl("txtDescPais")).Text = "[" + idPais + "]  " + DESC_PAIS;
                     }

@@ -563,11 +563,14 @@ public class BuscarSala : PageBase
 
                     tColumnaOrdenada = tColumnaOrdenada + " " + tSentidoOrdenacion;
 
-                    //Establecemos que hay que ir a la misma página
-                    //que estabamos en el filtro anterior
-                    grdBuscar.PageIndex = tempFiltro.PageIndex;
-
                     BuscarDatos(tColumnaOrdenada);
+
+                    //Establecemos que hay que ir a la misma página y ordenación
+                    //que estabamos en el filtro anterior (BuscarDatos vuelve a la primera)
+                    SetSessionObject("OrdenadoPorAnterior", tempFiltro.OrderColumn);
+                    SetSessionObject("IsAscending", tSentidoOrdenacion);
+                    grdBuscar.PageIndex = tempFiltro.PageIndex;
+                    grdBuscar.DataBind();
 
                     //Dejamos de mantener la posición de búsqueda 
                     //(debido a que no sabemos desde que página de la aplicación vienen)
@@ -756,7 +759,7 @@ public class BuscarSala : PageBase
                              DatoPais[] listadoPaises = (DatoPais[])GetSessionObject("PAISES_SESION");
                              
 
-                             string tDescPais = listadoPaises.Where(r => r.ID_PAIS == int.Parse(idPais)).FirstOrDefault().DESC_PAIS;
+                             string tDescPais = (listadoPaises ?? new DatoPais[0]).Where(r => r.ID_PAIS == int.Parse(idPais)).Select(r => r.DESC_PAIS).FirstOrDefault();
 
                              ((TextBox)e.Row.FindControl("txtDescPais")).Text = "[" + idPais + "]  " + tDescPais;
                          }

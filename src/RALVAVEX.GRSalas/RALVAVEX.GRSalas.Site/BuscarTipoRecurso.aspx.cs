@@ -366,9 +366,13 @@ public partial class BuscarTipoRecurso : PageBase
 
                 string orderType = ordercolumn + " " + orderdirection;
 
-                grdBuscar.PageIndex = filtro.PageIndex;
-
                 this.BuscarDatos(orderType);
+
+                // BuscarDatos vuelve a la primera página y a la ordenación por defecto: se restablecen las del filtro
+                SetSessionObject("OrdenadoPorAnterior", filtro.OrderColumn);
+                SetSessionObject("IsAscending", orderdirection);
+                grdBuscar.PageIndex = filtro.PageIndex;
+                grdBuscar.DataBind();
                 SetSessionObject("FiltroAnterior", null);
             }
         }

@@ -268,8 +268,13 @@ public partial class BuscarUsuario : PageBase, System.Web.SessionState.IRequires
 
                 OrderBy = OrderBy + " " + OrderDirection;
 
-                grdBuscar.PageIndex = filter.PageIndex;
                 BuscarDatos(OrderBy);
+
+                // BuscarDatos vuelve a la primera página y a la ordenación por defecto: se restablecen las del filtro
+                SetSessionObject("OrdenadoPorAnterior", filter.OrderColumn);
+                SetSessionObject("IsAscending", OrderDirection);
+                grdBuscar.PageIndex = filter.PageIndex;
+                grdBuscar.DataBind();
 
                 SetSessionObject("FiltroAnterior", null);
             }

@@ -136,7 +136,7 @@ public partial class BuscarUsuarioGesusu : PageBase
                                 DatoPersona[] personas1 = objServicioWcf.BuscaPersonas(token, ID_EMPRESA, txtNombre.Text, txtApellido1.Text, txtApellido2.Text, "", "", "", "", usuario.EMAIL);
                                 if (Perfiles != null)
                                 {
-                                    Perfiles = Perfiles.Union(personas1).ToArray();
+                                    Perfiles = Perfiles.Union(personas1 ?? new DatoPersona[0]).ToArray();
                                 }
                                 else
                                 {
@@ -144,6 +144,8 @@ public partial class BuscarUsuarioGesusu : PageBase
                                 }
                             }
                         }
+                        // Sin puestos (o sin personas en sus empresas) la lista queda vacía
+                        Perfiles = Perfiles ?? new DatoPersona[0];
                         Session["ListadoUsuario"] = Perfiles;
                         if (grdBuscar.PageCount > 0)
                         {
@@ -161,15 +163,15 @@ public partial class BuscarUsuarioGesusu : PageBase
                     else
                      {
                         //Buscamos en local
-                         var ListadoUsuario = USUARIO.ListarParaBusquedas();
+                         var ListadoUsuario = USUARIO.ListarParaBusquedas().Where(R => R.NOMBRE.ToLower().Contains(txtNombre.Text.ToLower()) && R.APELLIDO1.ToLower().Contains(txtApellido1.Text.ToLower()) && R.APELLIDO2.ToLower().Contains(txtApellido2.Text.ToLower())).ToList();
                         Session["ListadoUsuario"] = ListadoUsuario;
                         grdBuscar.DataSource = ListadoUsuario;
                         grdBuscar.DataBind();
 
                         lblNumRegistros.Text = string.Empty;
-                        if (grdBuscar.Rows.Count > 0)
+                        if (ListadoUsuario.Count > 0)
                         {                            
-                            lblNumRegistros.Text = Resource.ResultadoBusqueda + " [" + grdBuscar.Rows.Count.ToString() + "  " +Resource.Registros + "]";
+                            lblNumRegistros.Text = Resource.ResultadoBusqueda + " [" + ListadoUsuario.Count.ToString() + "  " +Resource.Registros + "]";
                         }                        
                     }
                 }

@@ -79,7 +79,7 @@ public partial class _Default : PageBase
 
             if (listadoErrores.Count > 0)
             {
-                ScriptManager.RegisterStartupScript(this, GetType(), "ErrorEnCorreos", "alert ('" + rmGlobal("ErrorEnvioCorreos") + ":\\n" + string.Join("\\n", listadoErrores.ToArray()) + "');", true);
+                ScriptManager.RegisterStartupScript(this, GetType(), "ErrorEnCorreos", "alert ('" + HttpUtility.JavaScriptStringEncode(rmGlobal("ErrorEnvioCorreos")) + ":\\n" + string.Join("\\n", listadoErrores.Select(error => HttpUtility.JavaScriptStringEncode(error)).ToArray()) + "');", true);
 
                 HttpContext.Current.Session["listadoErrores"] = null;
             }
@@ -603,7 +603,8 @@ public partial class _Default : PageBase
 
         if (order.ToLower() != strOrdenadoPorAnterior.ToLower())
         {
-            PageBase.SetSessionObject("IsAscending", IsAscending);
+            PageBase.SetSessionObject("IsAscending", " asc");
+            IsAscending = " asc";
         }
 
         PageBase.SetSessionObject("OrdenadoPorAnterior", order);
@@ -903,7 +904,8 @@ public partial class _Default : PageBase
 
         if (order.ToLower() != strOrdenadoPorAnteriorSalas.ToLower())
         {
-            PageBase.SetSessionObject("IsAscendingSalas", IsAscendingSalas);
+            PageBase.SetSessionObject("IsAscendingSalas", " asc");
+            IsAscendingSalas = " asc";
         }
 
         string strOrderBy = ((LinkButton)sender).CommandName.ToString() + IsAscendingSalas;
@@ -1083,7 +1085,8 @@ public partial class _Default : PageBase
 
         if (order.ToLower() != strOrdenadoPorAnteriorRecursos.ToLower())
         {
-            PageBase.SetSessionObject("IsAscendingRecursos", IsAscendingRecursos);
+            PageBase.SetSessionObject("IsAscendingRecursos", " asc");
+            IsAscendingRecursos = " asc";
         }
 
         string strOrderBy = ((LinkButton)sender).CommandName.ToString() + IsAscendingRecursos;

@@ -313,7 +313,8 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
                                 int intervaloMes = int.Parse(txtIntervaloMesesElDia.Numero.Value.ToString());
                                 numeroRepeticiones = int.Parse(txtNumeroRepeticiones.Numero.Value.ToString());
                                 int dia = fechaSeleccionada.Value.Day;
-                                DateTime fechaAnterior = new DateTime(fechaInicio.Year, fechaInicio.Month, diaMes);
+                                // En los meses más cortos que el día elegido, el último día del mes
+                                DateTime fechaAnterior = new DateTime(fechaInicio.Year, fechaInicio.Month, Math.Min(diaMes, DateTime.DaysInMonth(fechaInicio.Year, fechaInicio.Month)));
 
                                 Boolean diaMayor = false;
                                 // Solo repetimos el numero de veces que nos indican
@@ -324,6 +325,7 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
                                     else
                                     {
                                         fechaAnterior = fechaAnterior.AddMonths(intervaloMes);
+                                        fechaAnterior = new DateTime(fechaAnterior.Year, fechaAnterior.Month, Math.Min(diaMes, DateTime.DaysInMonth(fechaAnterior.Year, fechaAnterior.Month)));
                                         fechaInicio = fechaAnterior;
                                     }
 
@@ -426,7 +428,7 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
                             if (fechaFor.DayOfWeek == DayOfWeek.Monday)
                             {
                                 fecha = new DateTime(fecha.Year, fecha.Month, i);
-                                if (j == 0 && fechaInicioAnterior == null)
+                                if (j == 0 && fechaInicioAnterior == null && (repitcion == ordenMes || fechaFor.AddDays(7).Month != fechaFor.Month))
                                 {
                                     fechaInicioAnterior = fecha;
                                     if (fechaInicioAnterior < fechaInicio)
@@ -456,7 +458,7 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
                                 else
                                     repitcion = repitcion + 1;
                                 fecha = new DateTime(fecha.Year, fecha.Month, i);
-                                if (j == 0 && fechaInicioAnterior == null)
+                                if (j == 0 && fechaInicioAnterior == null && (diaAgregado || fechaFor.AddDays(7).Month != fechaFor.Month))
                                 {
                                     fechaInicioAnterior = fecha;
                                     if (fechaInicioAnterior < fechaInicio)
@@ -480,7 +482,7 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
                                 else
                                     repitcion = repitcion + 1;
                                 fecha = new DateTime(fecha.Year, fecha.Month, i);
-                                if (j == 0 && fechaInicioAnterior == null)
+                                if (j == 0 && fechaInicioAnterior == null && (diaAgregado || fechaFor.AddDays(7).Month != fechaFor.Month))
                                 {
                                     fechaInicioAnterior = fecha;
                                     if (fechaInicioAnterior < fechaInicio)
@@ -505,7 +507,7 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
                                 else
                                     repitcion = repitcion + 1;
                                 fecha = new DateTime(fecha.Year, fecha.Month, i);
-                                if (j == 0 && fechaInicioAnterior == null)
+                                if (j == 0 && fechaInicioAnterior == null && (diaAgregado || fechaFor.AddDays(7).Month != fechaFor.Month))
                                 {
                                     fechaInicioAnterior = fecha;
                                     if (fechaInicioAnterior < fechaInicio)
@@ -530,7 +532,7 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
                                 else
                                     repitcion = repitcion + 1;
                                 fecha = new DateTime(fecha.Year, fecha.Month, i);
-                                if (j == 0 && fechaInicioAnterior == null)
+                                if (j == 0 && fechaInicioAnterior == null && (diaAgregado || fechaFor.AddDays(7).Month != fechaFor.Month))
                                 {
                                     fechaInicioAnterior = fecha;
                                     if (fechaInicioAnterior < fechaInicio)
@@ -556,7 +558,7 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
                                     repitcion = repitcion + 1;
                                 fecha = new DateTime(fecha.Year, fecha.Month, i);
 
-                                if (j == 0 && fechaInicioAnterior == null)
+                                if (j == 0 && fechaInicioAnterior == null && (diaAgregado || fechaFor.AddDays(7).Month != fechaFor.Month))
                                 {
                                     fechaInicioAnterior = fecha;
                                     if (fechaInicioAnterior < fechaInicio)
@@ -581,7 +583,7 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
                                 else
                                     repitcion = repitcion + 1;
                                 fecha = new DateTime(fecha.Year, fecha.Month, i);
-                                if (j == 0 && fechaInicioAnterior == null)
+                                if (j == 0 && fechaInicioAnterior == null && (diaAgregado || fechaFor.AddDays(7).Month != fechaFor.Month))
                                 {
                                     fechaInicioAnterior = fecha;
                                     if (fechaInicioAnterior < fechaInicio)

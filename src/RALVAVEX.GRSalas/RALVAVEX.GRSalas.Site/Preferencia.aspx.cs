@@ -33,7 +33,7 @@ public partial class Preferencia : PageBase
         {
             USUARIO curuser = (USUARIO)GetSessionObject("USUARIO_SESION");
             PREFERENCIAS pref = new PREFERENCIAS(curuser.EMAIL);
-            if (pref == null)
+            if (pref == null || pref.EMAIL_USUARIO == null)
             {
                 //El usuario no tiene preferencias por defecto. Deshabilitamos el boton de eliminar
                 ToolbarEdicion.Eliminar = false;
@@ -196,7 +196,7 @@ public partial class Preferencia : PageBase
 
         if (preferencias != null)
         {
-            if (preferencias.EMAIL_USUARIO != null && preferencias.EMAIL_USUARIO != string.Empty)
+            if (preferencias.EMAIL_USUARIO != null && preferencias.EMAIL_USUARIO != string.Empty && preferencias.EDIFICIO != null)
             {
 
                 //Rellenamos los paises

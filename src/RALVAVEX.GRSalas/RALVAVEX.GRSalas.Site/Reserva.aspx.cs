@@ -2835,7 +2835,7 @@ public partial class Reserva : RALVAVEX.GRSalas.UI.PageBase
             scriptText.Append(" numCeldas = " + tablaHoras.Rows.Count + " ;");
             scriptText.Append("</script>\n");
 
-            ScriptManager.RegisterStartupScript((Control)Page, Page.GetType(), this.ClientID + "_Cerrar", scriptText.ToString(), false);
+            ScriptManager.RegisterStartupScript((Control)Page, Page.GetType(), this.ClientID + "_NumCeldas", scriptText.ToString(), false);
         }
         catch (Exception ex)
         {

@@ -418,7 +418,8 @@ public partial class SeleccionarSala : PageBase
                     horaIniItem = TimeSpan.Parse(horaItem.Split('/').ElementAt(0).ToString());
                     horaFinItem = TimeSpan.Parse(horaItem.Split('/').ElementAt(1).ToString());
 
-                    if ((horaIniItem >= tiempoIni && horaIniItem < tiempoFin) || (horaFinItem > tiempoIni && horaFinItem <= tiempoFin))
+                    // La franja se solapa con la reserva (la última franja acaba a las 00:00 del día siguiente)
+                    if (horaIniItem < tiempoFin && (horaFinItem > tiempoIni || horaFinItem == TimeSpan.Zero))
                     {
                         ((Panel)e.Item.FindControl("pnl")).BackColor = lblOcupado.BackColor;
                         ((Label) e.Item.FindControl("lbl")).BackColor = lblOcupado.BackColor;

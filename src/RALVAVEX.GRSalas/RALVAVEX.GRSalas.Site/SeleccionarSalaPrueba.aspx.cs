@@ -620,7 +620,8 @@ public partial class SeleccionarSalaPrueba : PageBase
                     TimeSpan ih = TimeSpan.Parse(horas.Split('/').ElementAt(0).ToString());
                     TimeSpan fh = TimeSpan.Parse(horas.Split('/').ElementAt(1).ToString());
 
-                    if (ih >= hi && ih < hf || fh > hi && fh <= hf)
+                    // La franja se solapa con la reserva (la última franja acaba a las 00:00 del día siguiente)
+                    if (ih < hf && (fh > hi || fh == TimeSpan.Zero))
                     {
                         (( Panel ) e.Item.FindControl("pnl")).BackColor = System.Drawing.Color.Red;
                         (( Label ) e.Item.FindControl("lbl")).BackColor = System.Drawing.Color.Red;

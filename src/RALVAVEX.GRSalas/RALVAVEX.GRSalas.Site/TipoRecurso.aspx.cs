@@ -60,6 +60,7 @@ public partial class TipoRecurso : PageBase
         EstablecerApariencia();
     }
     protected override void OnLoadComplete(EventArgs e){
+        base.OnLoadComplete(e);
         //Confirmar eliminación 
         ToolbarEdicion.BotonEliminar.Attributes.Add("onclick", "return confirm('" + Resources.Resource.ConfirmarEliminacionRecurso + "')");
         ToolbarEdicion.LinkEliminar.Attributes.Add("onclick", "return confirm('" + Resources.Resource.ConfirmarEliminacionRecurso + "')");

@@ -141,15 +141,21 @@ namespace RALVAVEX.GRSalas.Tests.BC
             RESERVA r = NuevaReserva(NuevaSala(), Lunes, 9, 10, 2);
             r.Guardar();
 
+            // Con solo el ID_SALA de la nueva sala, sin la sala cargada
             RESERVA_REPETICION rep = RESERVA.ObtenerRepeticion(r.ID_RESERVA, 2);
-            rep.SALA = new SALA(conAprobacion);
+            rep.SALA = null;
+            rep.ID_SALA = conAprobacion;
             rep.RESERVA.GuardarRepeticion(rep);
             Assert.Equal(new[] { "A", "P" }, Repeticiones(r.ID_RESERVA, "ESTADO"));
 
             RESERVA leida = new RESERVA(r.ID_RESERVA);
-            leida.SALA = new SALA(conAprobacion);
+            leida.SALA = null;
+            leida.ID_SALA = conAprobacion;
             foreach (RESERVA_REPETICION x in leida.RESERVA_REPETICION)
-                x.SALA = leida.SALA;
+            {
+                x.SALA = null;
+                x.ID_SALA = conAprobacion;
+            }
             leida.Guardar();
             Assert.Equal(new[] { "P", "P" }, Repeticiones(r.ID_RESERVA, "ESTADO"));
             string carpeta = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Correo");

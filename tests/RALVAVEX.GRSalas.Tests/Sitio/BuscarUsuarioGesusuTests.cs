@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
+using RALVAVEX.GRSalas.BC;
 using Xunit;
 
 namespace RALVAVEX.GRSalas.Tests
@@ -31,6 +32,18 @@ namespace RALVAVEX.GRSalas.Tests
 
             n.PostBack("LinkBuscar", "", new Dictionary<string, string> { { "txtApellido1", "mart" } });
             Assert.Equal(new[] { "luis.martinez@grsalas.es" }, Valores(n.Html, "txtEmail"));
+        }
+
+        [Fact]
+        public void UnaPersonaSinPuestosEnElDirectorioNoTieneAQuienElegir()
+        {
+            const string pablo = "pablo.ortega@grsalas.es";
+            if (USUARIO.BuscarPorEmail(pablo) == null)
+                new USUARIO { NOMBRE = "Pablo", APELLIDO1 = "Ortega", APELLIDO2 = "Ramos", EMAIL = pablo, ACTIVO = true }.Guardar();
+            Navegador n = Navegador.Conectado(pablo);
+            n.Get("BuscarUsuarioGesusu.aspx");
+            Assert.EndsWith("/BuscarUsuarioGesusu.aspx", n.UrlActual.AbsolutePath);
+            Assert.Empty(Valores(n.Html, "txtEmail"));
         }
 
         [Fact]

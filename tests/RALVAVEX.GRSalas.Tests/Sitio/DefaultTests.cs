@@ -207,14 +207,15 @@ namespace RALVAVEX.GRSalas.Tests
         public void MuestraLosErroresDeCorreoAlAprobar()
         {
             string p = Unico("Cor");
-            RESERVA r = Reserva(Sala(p), p, solicitante: "correo-no-valido-" + p);
+            RESERVA r = Reserva(Sala(p), p, solicitante: "correo\\no-valido-" + p);
             try
             {
                 Navegador n = Navegador.Conectado();
                 Marcar(n, "grdMisSalas", p, "AprobarMisReservasSalas");
-                Assert.Matches("alert \\('No se han podido enviar los correos a[^']*correo-no-valido-" + p, n.Html);
+                // La dirección va escapada en la cadena del aviso: la barra invertida se muestra como tal
+                Assert.Matches("alert \\('No se han podido enviar los correos a[^']*correo\\\\\\\\no-valido-" + p, n.Html);
                 n.Get("Default.aspx");
-                Assert.DoesNotContain("correo-no-valido-" + p, n.Html);
+                Assert.DoesNotContain("no-valido-" + p, n.Html);
             }
             finally { r.Borrar(); }
         }

@@ -43,12 +43,14 @@ namespace RALVAVEX.GRSalas.Tests
         public void BuscaPorNombrePaisZonaHorariaYBaja()
         {
             string p = "EdB" + Guid.NewGuid().ToString("N");
-            Nuevo(p + "pt", 351, 0); Nuevo(p + "es", 34, 1); Nuevo(p + "baja", 34, 0, true);
+            Nuevo(p + "pt", 351, 0); Nuevo(p + "es", 34, 1); Nuevo(p + "baja", 34, 0, true); Nuevo(p + "de", 49, 1);
 
             Navegador n = Buscar(p, new Dictionary<string, string> { ["cboPais"] = "351" });
             Assert.Contains(p + "pt", n.Html); Assert.Contains("[351]  Portugal", n.Html); Assert.DoesNotContain(p + "es", n.Html);
             Buscar(p, new Dictionary<string, string> { ["cboZonaHoraria"] = Zona(1).ToString() }, n);
             Assert.Contains(p + "es", n.Html); Assert.DoesNotContain(p + "pt", n.Html); Assert.DoesNotContain(p + "baja", n.Html);
+            // Un país que el directorio no tiene se muestra solo con su código
+            Assert.Contains(p + "de", n.Html); Assert.Contains("[49]  ", n.Html);
             Buscar(p, new Dictionary<string, string> { ["ctl00$Contenido$chkBaja"] = "on" }, n);
             Assert.Contains(p + "baja", n.Html); Assert.DoesNotContain(p + "es", n.Html);
         }

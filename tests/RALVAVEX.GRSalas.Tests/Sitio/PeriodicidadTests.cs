@@ -36,13 +36,13 @@ namespace RALVAVEX.GRSalas.Tests
         }
 
         /// <summary>
-        /// Elige la frecuencia (postback), recalcula con los campos indicados (CalcularDatos) y guarda con la barra.
+        /// Elige la frecuencia (postback), recalcula con los campos indicados (CalcularDatos) desde el comienzo indicado y guarda con la barra.
         /// </summary>
-        private static void Guardar(Ventana v, string frecuencia, Dictionary<string, string> campos)
+        private static void Guardar(Ventana v, string frecuencia, Dictionary<string, string> campos, string inicio = "03/03/2031")
         {
             v.N.PostBack("cboFrecuencia", "", new Dictionary<string, string> { { "cboFrecuencia", frecuencia } });
             // El cambio de frecuencia puede mover el comienzo a la primera fecha del patrón por defecto: se vuelve a poner
-            campos["dpFechaInicio$TextBoxResultado"] = "03/03/2031";
+            campos["dpFechaInicio$TextBoxResultado"] = inicio;
             v.N.Evento("calcularDatos", "", campos);
             v.N.PostBack("ToolbarEdicion$LinkGuardar");
         }
@@ -76,21 +76,31 @@ namespace RALVAVEX.GRSalas.Tests
             Assert.Equal(new[] { "03/03/2031", "05/03/2031", "10/03/2031", "12/03/2031" }, GuardarReserva(v));
         }
 
-        [Fact]
-        public void MensualElDia7TresVeces()
+        /// <summary>
+        /// El día del mes, tres veces; en los meses más cortos que ese día, su último día.
+        /// </summary>
+        [Theory]
+        [InlineData("7", "03/03/2031", "07/03/2031 07/04/2031 07/05/2031")]
+        [InlineData("31", "03/02/2031", "28/02/2031 31/03/2031 30/04/2031")]
+        public void MensualElDiaTresVeces(string dia, string inicio, string esperadas)
         {
             Ventana v = Abrir();
-            Guardar(v, "M", new Dictionary<string, string> { { "Mensual", "rdbMensualOpcion1" }, { "txtDiaMes$txtNumero", "7" },
-                { "txtIntervaloMesesElDia$txtNumero", "1" }, { "txtNumeroRepeticiones$txtNumero", "3" } });
-            Assert.Equal(new[] { "07/03/2031", "07/04/2031", "07/05/2031" }, GuardarReserva(v));
+            Guardar(v, "M", new Dictionary<string, string> { { "Mensual", "rdbMensualOpcion1" }, { "txtDiaMes$txtNumero", dia },
+                { "txtIntervaloMesesElDia$txtNumero", "1" }, { "txtNumeroRepeticiones$txtNumero", "3" } }, inicio);
+            Assert.Equal(esperadas.Split(' '), GuardarReserva(v));
         }
 
-        [Fact]
-        public void MensualElSegundoMartesDosVeces()
+        /// <summary>
+        /// El segundo martes, dos veces, desde un comienzo anterior al primer martes del mes o entre el primero y el segundo.
+        /// </summary>
+        [Theory]
+        [InlineData("03/03/2031")]
+        [InlineData("05/03/2031")]
+        public void MensualElSegundoMartesDosVeces(string inicio)
         {
             Ventana v = Abrir();
             Guardar(v, "M", new Dictionary<string, string> { { "Mensual", "rdbMensualOpcion2" }, { "cboOrdenMes", "2" }, { "cboDiasSemana", "2" },
-                { "txtInteravaloMeses$txtNumero", "1" }, { "txtNumeroRepeticiones$txtNumero", "2" } });
+                { "txtInteravaloMeses$txtNumero", "1" }, { "txtNumeroRepeticiones$txtNumero", "2" } }, inicio);
             Assert.Equal(new[] { "11/03/2031", "08/04/2031" }, GuardarReserva(v));
         }
 

@@ -54,6 +54,7 @@ namespace RALVAVEX.GRSalas.Tests
             n.Get("Preferencia.aspx");
             Assert.Contains("(" + email + ")", n.Html);
             Assert.Equal("", n.CamposFormulario().First(c => c.Key.EndsWith("$cboPais")).Value);
+            Assert.DoesNotContain("LinkEliminar", n.Html);
 
             int idTimeZone = TIME_ZONE.Lista().Last().ID_TIME_ZONE, idIdioma = IDIOMA.Lista().Last().ID_IDIOMA;
             GuardarPorPagina(n, sala, idTimeZone, idIdioma);

@@ -128,8 +128,11 @@ namespace RALVAVEX.GRSalas.Tests
             int formacion = NuevaSala(e, marca + "2", 'F', recurso: recurso, ajuste: s => s.AUDIOVISUAL = true);
             int baja = NuevaSala(e, marca + "3", ajuste: s => s.BAJA = true);
             int otroEdificio = NuevaSala(Edificio("Otro " + marca), marca + "4");
+            var alemania = new EDIFICIO { DESC_EDIFICIO = "Alemania " + marca, ID_PAIS = 49, ID_TIME_ZONE = 2 };
+            alemania.Guardar();
+            int otroPais = NuevaSala(alemania, marca + "5");
             Navegador n = Busqueda();
-            Assert.Equal(new[] { video, formacion, otroEdificio }, Buscar(n, Filtro()));
+            Assert.Equal(new[] { video, formacion, otroEdificio, otroPais }, Buscar(n, Filtro()));
             Assert.Empty(Buscar(n, Filtro("cboPais", "351")));
             Assert.Equal(new[] { video, formacion, otroEdificio }, Buscar(n, Filtro("cboPais", "34")));
             Assert.Equal(new[] { video, formacion }, Buscar(n, Filtro("cboEdificio", e.ID_EDIFICIO.ToString())));

@@ -163,16 +163,21 @@ namespace RALVAVEX.GRSalas.Tests
         }
 
         [Fact]
-        public void VuelveALaBusquedaConElFiltro()
+        public void VuelveALaBusquedaConElFiltroSuPaginaYSuOrden()
         {
-            int id = NuevoTipoRecurso(marca + "F", true);
+            var ids = Enumerable.Range(0, 11).Select(i => NuevoTipoRecurso(marca + "F" + i.ToString("00"), true)).ToList();
             Navegador n = Buscar(true);
+            n.PostBack("lnkDescripcion");
+            n.PostBack("lnkDescripcion");
+            n.PostBack("grdBuscar", "Page$2");
             n.Evento("filaSeleccionada", "0");
             n.PostBack("LinkSalir");
             Assert.EndsWith("/BuscarTipoRecurso.aspx", n.UrlActual.AbsolutePath);
             Assert.Equal(marca, Campo(n, "txtDescripcion$textBoxResultado"));
             Assert.Equal("on", Campo(n, "chkBaja"));
-            Assert.Equal(new[] { id }, Codigos(n));
+            // La segunda página de la ordenación descendente
+            Assert.Equal(new[] { ids[0] }, Codigos(n));
+            Assert.Contains("class=\"desc\"", n.Html);
         }
 
         [Fact]

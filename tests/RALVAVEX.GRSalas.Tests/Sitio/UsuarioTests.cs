@@ -122,15 +122,22 @@ namespace RALVAVEX.GRSalas.Tests
         }
 
         [Fact]
-        public void VuelveALaBusquedaConElFiltro()
+        public void VuelveALaBusquedaConElFiltroSuPaginaYSuOrden()
         {
             string nombre = "UsV" + Guid.NewGuid().ToString("N");
-            Nuevo(nombre);
-            Navegador n = Abrir(nombre);
+            for (int i = 0; i < 11; i++) Nuevo(nombre + i.ToString("00"));
+            Navegador n = Buscar(new Dictionary<string, string> { ["txtNombre"] = nombre });
+            n.PostBack("lnkEmail");
+            n.PostBack("lnkEmail");
+            n.PostBack("grdBuscar", "Page$2");
+            n.Evento("filaSeleccionada", "0");
+            Assert.EndsWith("/Usuario.aspx", n.UrlActual.AbsolutePath);
             n.PostBack("LinkSalir");
             Assert.EndsWith("/BuscarUsuario.aspx", n.UrlActual.AbsolutePath);
             Assert.Equal(nombre, n.CamposFormulario().First(c => c.Key.EndsWith("$txtNombre")).Value);
-            Assert.Contains(nombre + "@", n.Html);
+            // La segunda página de la ordenación descendente por e-mail
+            Assert.Contains(nombre + "00@", n.Html); Assert.DoesNotContain(nombre + "01@", n.Html);
+            Assert.Contains("class=\"desc\"", n.Html);
         }
 
         [Fact]
