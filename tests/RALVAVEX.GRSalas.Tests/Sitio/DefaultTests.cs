@@ -207,13 +207,13 @@ namespace RALVAVEX.GRSalas.Tests
         public void MuestraLosErroresDeCorreoAlAprobar()
         {
             string p = Unico("Cor");
-            RESERVA r = Reserva(Sala(p), p, solicitante: "correo\\no-valido-" + p);
+            RESERVA r = Reserva(Sala(p), p, solicitante: "d'correo\\no-valido-" + p);
             try
             {
                 Navegador n = Navegador.Conectado();
                 Marcar(n, "grdMisSalas", p, "AprobarMisReservasSalas");
-                // La dirección va escapada en la cadena del aviso: la barra invertida se muestra como tal
-                Assert.Matches("alert \\('No se han podido enviar los correos a[^']*correo\\\\\\\\no-valido-" + p, n.Html);
+                // La dirección va entera y escapada en la cadena del aviso: el apóstrofo y la barra invertida se muestran como tales
+                Assert.Matches("alert \\('No se han podido enviar los correos a[^']*d\\\\u0027correo\\\\\\\\no-valido-" + p, n.Html);
                 n.Get("Default.aspx");
                 Assert.DoesNotContain("no-valido-" + p, n.Html);
             }

@@ -31,8 +31,8 @@ namespace RALVAVEX.GRSalas.BC.GEST
                 if (HttpContext.Current != null && HttpContext.Current.Session != null)
                 {
                     List<string> errores = HttpContext.Current.Session["listadoErrores"] as List<string> ?? new List<string>();
-                    // El aviso se escribe en una cadena JavaScript entre comillas simples
-                    errores.Add((para + ": " + ex.Message).Replace("'", " ").Replace("\r", " ").Replace("\n", " "));
+                    // El aviso se guarda tal cual: la página principal lo escapa al escribirlo en su cadena JavaScript
+                    errores.Add(para + ": " + ex.Message);
                     HttpContext.Current.Session["listadoErrores"] = errores;
                 }
             }
