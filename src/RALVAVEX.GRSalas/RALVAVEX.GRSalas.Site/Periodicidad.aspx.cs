@@ -421,6 +421,8 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
                 for (int i = 1; i <= DateTime.DaysInMonth(fecha.Year, fecha.Month); i++)
                 {
                     DateTime fechaFor = new DateTime(fecha.Year, fecha.Month, i);
+                    // Último de ese día de la semana en el mes (orden "último")
+                    bool ultimoDelMes = fechaFor.AddDays(7).Month != fechaFor.Month;
                     switch (int.Parse(dia))
                     {
                         // Lunes
@@ -428,7 +430,7 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
                             if (fechaFor.DayOfWeek == DayOfWeek.Monday)
                             {
                                 fecha = new DateTime(fecha.Year, fecha.Month, i);
-                                if (j == 0 && fechaInicioAnterior == null && (repitcion == ordenMes || fechaFor.AddDays(7).Month != fechaFor.Month))
+                                if (j == 0 && fechaInicioAnterior == null && (repitcion == ordenMes || ultimoDelMes))
                                 {
                                     fechaInicioAnterior = fecha;
                                     if (fechaInicioAnterior < fechaInicio)
@@ -458,7 +460,7 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
                                 else
                                     repitcion = repitcion + 1;
                                 fecha = new DateTime(fecha.Year, fecha.Month, i);
-                                if (j == 0 && fechaInicioAnterior == null && (diaAgregado || fechaFor.AddDays(7).Month != fechaFor.Month))
+                                if (j == 0 && fechaInicioAnterior == null && (diaAgregado || ultimoDelMes))
                                 {
                                     fechaInicioAnterior = fecha;
                                     if (fechaInicioAnterior < fechaInicio)
@@ -482,7 +484,7 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
                                 else
                                     repitcion = repitcion + 1;
                                 fecha = new DateTime(fecha.Year, fecha.Month, i);
-                                if (j == 0 && fechaInicioAnterior == null && (diaAgregado || fechaFor.AddDays(7).Month != fechaFor.Month))
+                                if (j == 0 && fechaInicioAnterior == null && (diaAgregado || ultimoDelMes))
                                 {
                                     fechaInicioAnterior = fecha;
                                     if (fechaInicioAnterior < fechaInicio)
@@ -507,7 +509,7 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
                                 else
                                     repitcion = repitcion + 1;
                                 fecha = new DateTime(fecha.Year, fecha.Month, i);
-                                if (j == 0 && fechaInicioAnterior == null && (diaAgregado || fechaFor.AddDays(7).Month != fechaFor.Month))
+                                if (j == 0 && fechaInicioAnterior == null && (diaAgregado || ultimoDelMes))
                                 {
                                     fechaInicioAnterior = fecha;
                                     if (fechaInicioAnterior < fechaInicio)
@@ -532,7 +534,7 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
                                 else
                                     repitcion = repitcion + 1;
                                 fecha = new DateTime(fecha.Year, fecha.Month, i);
-                                if (j == 0 && fechaInicioAnterior == null && (diaAgregado || fechaFor.AddDays(7).Month != fechaFor.Month))
+                                if (j == 0 && fechaInicioAnterior == null && (diaAgregado || ultimoDelMes))
                                 {
                                     fechaInicioAnterior = fecha;
                                     if (fechaInicioAnterior < fechaInicio)
@@ -558,7 +560,7 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
                                     repitcion = repitcion + 1;
                                 fecha = new DateTime(fecha.Year, fecha.Month, i);
 
-                                if (j == 0 && fechaInicioAnterior == null && (diaAgregado || fechaFor.AddDays(7).Month != fechaFor.Month))
+                                if (j == 0 && fechaInicioAnterior == null && (diaAgregado || ultimoDelMes))
                                 {
                                     fechaInicioAnterior = fecha;
                                     if (fechaInicioAnterior < fechaInicio)
@@ -583,7 +585,7 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
                                 else
                                     repitcion = repitcion + 1;
                                 fecha = new DateTime(fecha.Year, fecha.Month, i);
-                                if (j == 0 && fechaInicioAnterior == null && (diaAgregado || fechaFor.AddDays(7).Month != fechaFor.Month))
+                                if (j == 0 && fechaInicioAnterior == null && (diaAgregado || ultimoDelMes))
                                 {
                                     fechaInicioAnterior = fecha;
                                     if (fechaInicioAnterior < fechaInicio)
