@@ -51,7 +51,6 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
 
     private void InicializarCampos()
     {
-        CultureInfo DEFAULT_CULTURE = new CultureInfo(Session["IDIOMA"].ToString());
         try
         {
             Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture(Session["IDIOMA"].ToString());
@@ -115,9 +114,9 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
                 }
             }
         }
-        catch (Ralsara.ExceptionManagement.BusinessException fu)
+        catch (Ralsara.ExceptionManagement.BusinessException ex)
         {
-            this.MostrarMensajeError(fu.Message, "605", "405");
+            this.MostrarMensajeError(ex.Message, "605", "405");
         }
         catch (Exception ex)
         {
@@ -410,11 +409,11 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
 
             for (int j = 0; j < numeroRepeticiones; j++)
             {
-                int repitcion = 1;
+                int repeticion = 1;
 
                 if (j > 0)
                 {
-                    fecha = fecha.AddMonths((1 + (intervalo - 1)));
+                    fecha = fecha.AddMonths(intervalo);
                 }
                 Boolean diaAgregado = false;
 
@@ -430,7 +429,7 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
                             if (fechaFor.DayOfWeek == DayOfWeek.Monday)
                             {
                                 fecha = new DateTime(fecha.Year, fecha.Month, i);
-                                if (j == 0 && fechaInicioAnterior == null && (repitcion == ordenMes || ultimoDelMes))
+                                if (j == 0 && fechaInicioAnterior == null && (repeticion == ordenMes || ultimoDelMes))
                                 {
                                     fechaInicioAnterior = fecha;
                                     if (fechaInicioAnterior < fechaInicio)
@@ -441,10 +440,10 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
                                     }
                                 }
 
-                                if (repitcion == ordenMes)
+                                if (repeticion == ordenMes)
                                     diaAgregado = true;
                                 else
-                                    repitcion = repitcion + 1;
+                                    repeticion = repeticion + 1;
 
                                 RESERVA objReserva = (RESERVA)PageBase.GetSessionObject("RESERVA");
                                 objReserva.DIAS_SEMANA_MO = true;
@@ -455,10 +454,10 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
                         case 2:
                             if (fechaFor.DayOfWeek == DayOfWeek.Tuesday)
                             {
-                                if (repitcion == ordenMes)
+                                if (repeticion == ordenMes)
                                     diaAgregado = true;
                                 else
-                                    repitcion = repitcion + 1;
+                                    repeticion = repeticion + 1;
                                 fecha = new DateTime(fecha.Year, fecha.Month, i);
                                 if (j == 0 && fechaInicioAnterior == null && (diaAgregado || ultimoDelMes))
                                 {
@@ -479,10 +478,10 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
                         case 3:
                             if (fechaFor.DayOfWeek == DayOfWeek.Wednesday)
                             {
-                                if (repitcion == ordenMes)
+                                if (repeticion == ordenMes)
                                     diaAgregado = true;
                                 else
-                                    repitcion = repitcion + 1;
+                                    repeticion = repeticion + 1;
                                 fecha = new DateTime(fecha.Year, fecha.Month, i);
                                 if (j == 0 && fechaInicioAnterior == null && (diaAgregado || ultimoDelMes))
                                 {
@@ -504,10 +503,10 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
                         case 4:
                             if (fechaFor.DayOfWeek == DayOfWeek.Thursday)
                             {
-                                if (repitcion == ordenMes)
+                                if (repeticion == ordenMes)
                                     diaAgregado = true;
                                 else
-                                    repitcion = repitcion + 1;
+                                    repeticion = repeticion + 1;
                                 fecha = new DateTime(fecha.Year, fecha.Month, i);
                                 if (j == 0 && fechaInicioAnterior == null && (diaAgregado || ultimoDelMes))
                                 {
@@ -529,10 +528,10 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
                         case 5:
                             if (fechaFor.DayOfWeek == DayOfWeek.Friday)
                             {
-                                if (repitcion == ordenMes)
+                                if (repeticion == ordenMes)
                                     diaAgregado = true;
                                 else
-                                    repitcion = repitcion + 1;
+                                    repeticion = repeticion + 1;
                                 fecha = new DateTime(fecha.Year, fecha.Month, i);
                                 if (j == 0 && fechaInicioAnterior == null && (diaAgregado || ultimoDelMes))
                                 {
@@ -554,10 +553,10 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
                         case 6:
                             if (fechaFor.DayOfWeek == DayOfWeek.Saturday)
                             {
-                                if (repitcion == ordenMes)
+                                if (repeticion == ordenMes)
                                     diaAgregado = true;
                                 else
-                                    repitcion = repitcion + 1;
+                                    repeticion = repeticion + 1;
                                 fecha = new DateTime(fecha.Year, fecha.Month, i);
 
                                 if (j == 0 && fechaInicioAnterior == null && (diaAgregado || ultimoDelMes))
@@ -578,12 +577,12 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
                             break;
                         // Domingo
                         case 7:
-                            if (fechaFor.DayOfWeek.GetHashCode() == 0)
+                            if (fechaFor.DayOfWeek == DayOfWeek.Sunday)
                             {
-                                if (repitcion == ordenMes)
+                                if (repeticion == ordenMes)
                                     diaAgregado = true;
                                 else
-                                    repitcion = repitcion + 1;
+                                    repeticion = repeticion + 1;
                                 fecha = new DateTime(fecha.Year, fecha.Month, i);
                                 if (j == 0 && fechaInicioAnterior == null && (diaAgregado || ultimoDelMes))
                                 {
@@ -995,9 +994,9 @@ public partial class Periodicidad : PageBase, IRequiresSessionState
                 }
             }
         }
-        catch (Ralsara.ExceptionManagement.BusinessException fu)
+        catch (Ralsara.ExceptionManagement.BusinessException ex)
         {
-            this.MostrarMensajeError(fu.Message, "605", "405");
+            this.MostrarMensajeError(ex.Message, "605", "405");
         }
     }
     /// <summary>
