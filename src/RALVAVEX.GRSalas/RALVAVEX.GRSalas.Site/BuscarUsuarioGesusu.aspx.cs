@@ -121,8 +121,7 @@ public partial class BuscarUsuarioGesusu : PageBase
                 {
                     //Instancia dinamicamente la clase indicada en web.config, sólo si la aplicación utiliza servicios. 
                     Type miTipo = Type.GetType(System.Configuration.ConfigurationManager.AppSettings["Servicio"], true, true);
-                    object miObjeto = Activator.CreateInstance(miTipo);
-                    IServicios objServicioWcf = (IServicios)miObjeto;
+                    IServicios objServicioWcf = (IServicios)Activator.CreateInstance(miTipo);
 
                     DatoPersona[] personas = objServicioWcf.BuscaPersonas(token, "", usuario.NOMBRE,usuario.APELLIDO1, usuario.APELLIDO2, "", "", "", "", usuario.EMAIL);
                     if (personas != null && personas.FirstOrDefault() != null)

@@ -337,9 +337,8 @@ public partial class _Default : PageBase
 
                     if (token != string.Empty)
                     {
-                        Type serviciooo = Type.GetType(ConfigurationManager.AppSettings["Servicio"], true, true);
-                        object IPersonaServicioInstance = Activator.CreateInstance(serviciooo);
-                        IServicios servicio = (IServicios)IPersonaServicioInstance;
+                        Type tipoServicio = Type.GetType(ConfigurationManager.AppSettings["Servicio"], true, true);
+                        IServicios servicio = (IServicios)Activator.CreateInstance(tipoServicio);
 
                         DatoPersona[] personasLogado = servicio.BuscaPersonas(token, string.Empty, usuLogado.NOMBRE, usuLogado.APELLIDO1, usuLogado.APELLIDO2, string.Empty, string.Empty, string.Empty, string.Empty, usuLogado.EMAIL);
 
@@ -756,9 +755,8 @@ public partial class _Default : PageBase
                         for (int i = 0; i <= e.Row.Cells.Count - 1; ++i)
                         {
                             Control objCommandButton = e.Row.Cells[i].Controls[1];
-                            LinkButton lnkButtonTest = new LinkButton();
 
-                            if (objCommandButton.GetType() == lnkButtonTest.GetType())
+                            if (objCommandButton.GetType() == typeof(LinkButton))
                             {
                                 string order = ((LinkButton)objCommandButton).CommandName;
                                 if (order.Contains(PageBase.GetSessionObject("OrdenadoPorAnteriorSalas").ToString()))
@@ -960,9 +958,8 @@ public partial class _Default : PageBase
                          for (int i = 0; i <= e.Row.Cells.Count - 1; ++i)
                          {
                              Control objCommandButton = e.Row.Cells[i].Controls[1];
-                             LinkButton lnkButton = new LinkButton();
 
-                             if (objCommandButton.GetType() == lnkButton.GetType())
+                             if (objCommandButton.GetType() == typeof(LinkButton))
                              {
                                  string order = ((LinkButton)objCommandButton).CommandName;
                                  if (order.Contains(PageBase.GetSessionObject("OrdenadoPorAnteriorRecursos").ToString()))

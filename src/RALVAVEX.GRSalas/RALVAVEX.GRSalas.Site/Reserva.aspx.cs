@@ -130,7 +130,7 @@ public partial class Reserva : RALVAVEX.GRSalas.UI.PageBase
             DatoPais[] arrPaises_Ses = (DatoPais[])GetSessionObject("PAISES_SESION");
             List<DatoPais> arrPaises = null;
             if (arrPaises_Ses != null)
-                arrPaises = SALA.ListarPaisesConSalas((DatoPais[])GetSessionObject("PAISES_SESION"));
+                arrPaises = SALA.ListarPaisesConSalas(arrPaises_Ses);
             if (arrPaises != null)
             {
                 cboPais.Items.Clear();
@@ -1226,8 +1226,7 @@ public partial class Reserva : RALVAVEX.GRSalas.UI.PageBase
                 {
                     //Se composibiliza la llamada del servicio con una factoria
                     Type tipoClase = Type.GetType(ConfigurationManager.AppSettings["Servicio"], true, true);
-                    object objClase = Activator.CreateInstance(tipoClase);
-                    RALVAVEX.GRSalas.BC.Servicios.IServicios objServicio = (RALVAVEX.GRSalas.BC.Servicios.IServicios)objClase;
+                    RALVAVEX.GRSalas.BC.Servicios.IServicios objServicio = (RALVAVEX.GRSalas.BC.Servicios.IServicios)Activator.CreateInstance(tipoClase);
 
                     DatoPersona[] objPersonas = objServicio.BuscaPersonas(id_token, "", usuario.NOMBRE, usuario.APELLIDO1, usuario.APELLIDO2, "", "", "", "", usuario.EMAIL);
                     if (objPersonas != null)
@@ -2614,7 +2613,7 @@ public partial class Reserva : RALVAVEX.GRSalas.UI.PageBase
                 foto.ImageUrl = ConfigurationManager.AppSettings["UrlImagenNoDisponible"].ToString();
                 CargarSalas(-1, false);
             }
-            RestrablecerRecursosSala();
+            RestablecerRecursosSala();
         }
         catch (Exception ex)
         {
@@ -2625,7 +2624,7 @@ public partial class Reserva : RALVAVEX.GRSalas.UI.PageBase
     /// <summary>
     /// Método que restablece los recursos de las salas
     /// </summary>
-    private void RestrablecerRecursosSala()
+    private void RestablecerRecursosSala()
     {
         try
         {
@@ -3038,8 +3037,8 @@ public partial class Reserva : RALVAVEX.GRSalas.UI.PageBase
 
                     row = fila.ToString();
 
-                    Includes_Controles_RalsaraTexto txtRecursosSala = (Includes_Controles_RalsaraTexto)e.Row.FindControl("txtSala");
-                    txtRecursosSala.Style.Add("display", "none");
+                    Includes_Controles_RalsaraTexto txtSala = (Includes_Controles_RalsaraTexto)e.Row.FindControl("txtSala");
+                    txtSala.Style.Add("display", "none");
 
                     List<SALA.RETURN_SALAS_RESERVA> lstSalasDisponibles = (List<SALA.RETURN_SALAS_RESERVA>)GetSessionObject("lstSalasDisponibles");
                     if (lstSalasDisponibles != null)
@@ -3051,15 +3050,15 @@ public partial class Reserva : RALVAVEX.GRSalas.UI.PageBase
                         {
                             if (oSalaActual.Horas != null)
                             {
-                                foreach (var sala in oSalaActual.Horas)
+                                foreach (var hora in oSalaActual.Horas)
                                 {
-                                    if (sala.Hora_Ini != string.Empty)
+                                    if (hora.Hora_Ini != string.Empty)
                                     {
-                                        ((Includes_Controles_RalsaraTexto)e.Row.FindControl("txtHoraIni")).Text = sala.Hora_Ini;
+                                        ((Includes_Controles_RalsaraTexto)e.Row.FindControl("txtHoraIni")).Text = hora.Hora_Ini;
                                     }
-                                    if (sala.Hora_Fin != string.Empty)
+                                    if (hora.Hora_Fin != string.Empty)
                                     {
-                                        ((Includes_Controles_RalsaraTexto)e.Row.FindControl("txtHoraFin")).Text = sala.Hora_Fin;
+                                        ((Includes_Controles_RalsaraTexto)e.Row.FindControl("txtHoraFin")).Text = hora.Hora_Fin;
                                     }
                                 }
                             }
