@@ -93,10 +93,10 @@ public class BuscarSala : PageBase
 
                 int id_IDIOMA = 0;
 
-                IDIOMA tipoR = new IDIOMA(tIdioma);
-                if (tipoR != null)
+                IDIOMA idioma = new IDIOMA(tIdioma);
+                if (idioma != null)
                 {
-                    id_IDIOMA = tipoR.ID_IDIOMA;
+                    id_IDIOMA = idioma.ID_IDIOMA;
                 }
 
 
@@ -215,8 +215,8 @@ public class BuscarSala : PageBase
                     {
                         if (Request.Params["Fnc_Actualiza_Busqueda"] != null)
                         {
-                            StringBuilder xksScript = new StringBuilder();
-                            System.IO.StringWriter tw = new StringWriter(xksScript);
+                            StringBuilder sb = new StringBuilder();
+                            System.IO.StringWriter tw = new StringWriter(sb);
                             tw.WriteLine("<script>");
                             string tAccion = Request.Params["Fnc_Actualiza_Busqueda"].ToString();
                             switch (tAccion)
@@ -358,8 +358,8 @@ public class BuscarSala : PageBase
         {
             if(Request.Params["TipoBusqueda"]!=null)
             {
-                StringBuilder xksScript = new StringBuilder();
-                System.IO.StringWriter tw = new StringWriter(xksScript);
+                StringBuilder sb = new StringBuilder();
+                System.IO.StringWriter tw = new StringWriter(sb);
                 tw.WriteLine("<script>");
                 
                     tw.WriteLine("window.parent.$.modal.close();");
@@ -407,8 +407,8 @@ public class BuscarSala : PageBase
             {
                 Session.Add("__dataToExportToExcel__", this.GetSessionObject("ListadoSala"));
 
-                StringBuilder xksScript = new StringBuilder();
-                System.IO.StringWriter tw = new StringWriter(xksScript);
+                StringBuilder sb = new StringBuilder();
+                System.IO.StringWriter tw = new StringWriter(sb);
                 tw.WriteLine("<script>");
 
 
@@ -644,7 +644,7 @@ public class BuscarSala : PageBase
                 isAscending = " asc";
             }
 
-            string OrdenadoPor1 = ((LinkButton)sender).CommandName.ToString() + isAscending;
+            string ordenacion = ((LinkButton)sender).CommandName.ToString() + isAscending;
 
             
 
@@ -706,7 +706,7 @@ public class BuscarSala : PageBase
 
             var p = SALA.Listar(txtSala.Text, idPais, idEdificio,
                     idTipoSala, idTipoRecurso, chkBaja.Checked,
-                    tVideo, tAudio, OrdenadoPor1);
+                    tVideo, tAudio, ordenacion);
 
             grdBuscar.DataSource = p;
             Session["ListadoSala"] = p; 
@@ -838,7 +838,7 @@ public class BuscarSala : PageBase
         {
             get
             {
-                return ((HttpContext)(HttpContext.Current)).ApplicationInstance as ASP.global_asax;
+                return HttpContext.Current.ApplicationInstance as ASP.global_asax;
             }
         }
     }

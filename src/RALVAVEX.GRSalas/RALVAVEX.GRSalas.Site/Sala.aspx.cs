@@ -220,10 +220,7 @@ public partial class Sala : PageBase
     {
         try
         {
-            ArrayList documento = new ArrayList();
-            
-            documento = (ArrayList)PageBase.GetSessionObject("FicheroSubido");
-            byte[] foto = (Byte[])documento[1];
+            ArrayList documento = (ArrayList)PageBase.GetSessionObject("FicheroSubido");
             
             Session.Add("FicheroSubido", documento[1]);
 
@@ -357,14 +354,13 @@ public partial class Sala : PageBase
         }
         else
         {
-            EDIFICIO edi = null;
-            obj.EDIFICIO = edi;
+            obj.EDIFICIO = null;
         }
 
 		if (PageBase.GetSessionObject("FicheroSubido") != null)
 			obj.IMAGEN =((byte[])PageBase.GetSessionObject("FicheroSubido"));
 		else
-			obj.IMAGEN=(System.Data.Linq.Binary)null;
+			obj.IMAGEN=null;
 
         ActualizarRecursosSala();
 

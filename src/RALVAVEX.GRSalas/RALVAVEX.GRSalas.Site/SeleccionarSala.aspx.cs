@@ -456,7 +456,6 @@ public partial class SeleccionarSala : PageBase
                 switch (minutos)
                 {
                     case 15:
-                        DataList lstHoras = (DataList)e.Item.Parent.FindControl("dtlHoras");
                         ((Panel)e.Item.FindControl("pnl")).Width = Unit.Pixel(14);
                         ((Label)e.Item.FindControl("lbl")).Width = Unit.Pixel(14);
                         
@@ -466,7 +465,6 @@ public partial class SeleccionarSala : PageBase
                         }
                         break;
                     case 30:
-                        DataList lstHoras2 = (DataList)e.Item.Parent.FindControl("dtlHoras");
                         ((Panel)e.Item.FindControl("pnl")).Width = Unit.Pixel(28);
                         ((Label)e.Item.FindControl("lbl")).Width = Unit.Pixel(28);
                         
@@ -476,12 +474,10 @@ public partial class SeleccionarSala : PageBase
                         }
                         break;
                     case 45:
-                        DataList lstHoras3 = (DataList)e.Item.Parent.FindControl("dtlHoras");
                         ((Panel)e.Item.FindControl("pnl")).Width = Unit.Pixel(43);
                         ((Label)e.Item.FindControl("lbl")).Width = Unit.Pixel(43);                        
                         break;
                     default:
-                        DataList lstHoras1 = (DataList)e.Item.Parent.FindControl("dtlHoras");
                         ((Panel)e.Item.FindControl("pnl")).Width = Unit.Pixel(60);
                         ((Label)e.Item.FindControl("lbl")).Width = Unit.Pixel(60);
                         ((Panel)e.Item.FindControl("pnl")).Style.Add("border-right", " medium outset black"); 

@@ -512,12 +512,12 @@ public partial class SeleccionarSalaPrueba : PageBase
             TimeSpan tiempo = DateTime.Now.TimeOfDay;
             int horaActual = tiempo.Hours;
             int IntervaloMinutos = int.Parse(ConfigurationManager.AppSettings["IntervaloMinutos"].ToString());
-            int celdaDe10Minutos = 250;
+            int widthCelda = 250;
 
             StringBuilder script = new StringBuilder();
 
             script.Append("\n<script language='javascript'>\n");
-            script.Append(" CalcularHorizontalScroll(" + (horaActual * celdaDe10Minutos) + ");");
+            script.Append(" CalcularHorizontalScroll(" + (horaActual * widthCelda) + ");");
             script.Append("</script>\n");
 
             //Registro del javascript
