@@ -140,12 +140,12 @@ public partial class Edificio : PageBase
                 txtDireccion.Text = Edificio.DIRECCION;
                 
                 if (Edificio.REPETICION_DIAS != null)
-                    txtRepeticionDias.Numero = (double?)Edificio.REPETICION_DIAS.Value;
+                    txtRepeticionDias.Numero = Edificio.REPETICION_DIAS.Value;
                 else
                     txtRepeticionDias.Numero = null;
 
                 if (Edificio.REPETICION_VECES != null)
-                    txtRepeticionVeces.Numero = (double?)Edificio.REPETICION_VECES.Value;
+                    txtRepeticionVeces.Numero = Edificio.REPETICION_VECES.Value;
                 else
                     txtRepeticionVeces.Numero = null;
 

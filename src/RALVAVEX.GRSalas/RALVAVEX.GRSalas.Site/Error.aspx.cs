@@ -94,9 +94,6 @@ public partial class Error : PageBase
         try
         {
              
-            String title = ""; 
-            char lf = Convert.ToChar(10);  
-            char cr = Convert.ToChar(13);
 
             // Comprobar si se debe enviar o
             // no el email;
@@ -110,7 +107,7 @@ public partial class Error : PageBase
                 mail.From = new MailAddress(System.Configuration.ConfigurationManager.AppSettings["ErrorMailEmisor"].ToString());
 
                 mail.Body = CreaStringException(ex);
-                mail.Subject = title + "Excepcion Lanzada en " + System.Configuration.ConfigurationManager.AppSettings["ErrorMailApliacion"];
+                mail.Subject = "Excepcion Lanzada en " + System.Configuration.ConfigurationManager.AppSettings["ErrorMailApliacion"];
 
                 // Intento para enviar el mail con la excepcion al administrador
                 mail.SendMail();
@@ -132,7 +129,7 @@ public partial class Error : PageBase
     {
         StringBuilder Mensaje = new StringBuilder("");
         String add_usuario = "";
-        String add_idUusario = "";
+        String add_idUsuario = "";
         String retorno;
 
         try
@@ -142,7 +139,7 @@ public partial class Error : PageBase
             if (usuario != null)
             {
                 add_usuario = usuario.NOMBRE + ' ' + usuario.APELLIDO1 + ' ' + usuario.APELLIDO2;
-                add_idUusario = usuario.ID_USUARIO.ToString();
+                add_idUsuario = usuario.ID_USUARIO.ToString();
             }
 
             // Montar String
@@ -151,7 +148,7 @@ public partial class Error : PageBase
             Mensaje.AppendFormat("<br /><br /><b>URL ORIGEN --> </b> {0}{1}{1} ", HttpContext.Current.Request.UrlReferrer, Environment.NewLine);
             Mensaje.AppendFormat("<br /><br /><b>DIRECCION HOST ORIGEN --> </b> {0}{1}{1} ", HttpContext.Current.Request.UserHostAddress, Environment.NewLine);
             Mensaje.AppendFormat("<br /><br /><b>NOMBRE HOST ORIGEN --> </b> {0}{1}{1} ", HttpContext.Current.Request.UserHostName, Environment.NewLine);
-            Mensaje.AppendFormat("<br /><br /><b>Identificador y Usuario --> </b> {0}" + " - " + "{1}{2}{2} ", add_idUusario, add_usuario, Environment.NewLine);
+            Mensaje.AppendFormat("<br /><br /><b>Identificador y Usuario --> </b> {0}" + " - " + "{1}{2}{2} ", add_idUsuario, add_usuario, Environment.NewLine);
             Mensaje.AppendFormat("<br /><br /><b>EXCEPCION --> </b> {0}{1}{1} ", ex.ToString(), Environment.NewLine);
             Mensaje.AppendFormat("<br /><br /><b>SOURCE --> </b> {0}{1}{1} ", ex.Source, Environment.NewLine);
             Mensaje.AppendFormat("<br /><br /><b>STRACKTRACE --> </b> {0}{1}{1} ", ex.StackTrace, Environment.NewLine);

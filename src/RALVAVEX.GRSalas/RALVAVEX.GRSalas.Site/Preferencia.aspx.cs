@@ -37,9 +37,9 @@ public partial class Preferencia : PageBase
             {
                 //El usuario no tiene preferencias por defecto. Deshabilitamos el boton de eliminar
                 ToolbarEdicion.Eliminar = false;
-                PREFERENCIAS filteredPref = new PREFERENCIAS();
-                filteredPref.EMAIL_USUARIO = curuser.EMAIL;
-                SetSessionObject("PREFERENCIAS", filteredPref);
+                PREFERENCIAS nuevaPref = new PREFERENCIAS();
+                nuevaPref.EMAIL_USUARIO = curuser.EMAIL;
+                SetSessionObject("PREFERENCIAS", nuevaPref);
             }
             else
             {
@@ -245,10 +245,10 @@ public partial class Preferencia : PageBase
     {
         if (cboEdificio.SelectedValue != string.Empty)
         {
-            EDIFICIO edifff = new EDIFICIO();
-            edifff.ID_EDIFICIO = int.Parse(cboEdificio.SelectedValue);
+            EDIFICIO edificio = new EDIFICIO();
+            edificio.ID_EDIFICIO = int.Parse(cboEdificio.SelectedValue);
 
-            obj.EDIFICIO = edifff;
+            obj.EDIFICIO = edificio;
         }
         else
         {
@@ -281,9 +281,9 @@ public partial class Preferencia : PageBase
 
         if (cboIdioma.SelectedValue != string.Empty)
         {
-            IDIOMA id_idioma = new IDIOMA();
-            id_idioma.ID_IDIOMA = int.Parse(cboIdioma.SelectedValue);
-            obj.IDIOMA = id_idioma;
+            IDIOMA idioma = new IDIOMA();
+            idioma.ID_IDIOMA = int.Parse(cboIdioma.SelectedValue);
+            obj.IDIOMA = idioma;
         }
         else
         {
