@@ -99,24 +99,24 @@ namespace RALVAVEX.GRSalas.BC
         /// </summary>
         internal static RESERVA Cargar(IDbConnection c, int idReserva)
         {
-            var id = new { idReserva };
-            RESERVA r = c.QueryFirstOrDefault<RESERVA>("SELECT * FROM RESERVA WHERE ID_RESERVA = @idReserva", id);
+            var parametros = new { idReserva };
+            RESERVA r = c.QueryFirstOrDefault<RESERVA>("SELECT * FROM RESERVA WHERE ID_RESERVA = @idReserva", parametros);
             if (r == null)
             {
                 return null;
             }
             Dictionary<int, SALA> salas = BC.SALA.Cargar(c,
                 @"WHERE ID_SALA IN (SELECT ID_SALA FROM RESERVA WHERE ID_RESERVA = @idReserva
-                                    UNION SELECT ID_SALA FROM RESERVA_REPETICION WHERE ID_RESERVA = @idReserva)", id)
+                                    UNION SELECT ID_SALA FROM RESERVA_REPETICION WHERE ID_RESERVA = @idReserva)", parametros)
                 .ToDictionary(s => s.ID_SALA);
             r.SALA = salas[r.ID_SALA];
 
             ILookup<int, RESERVA_REPETICION_TIPO_RECURSO> recursos = c.Query<RESERVA_REPETICION_TIPO_RECURSO>(
-                "SELECT * FROM RESERVA_REPETICION_TIPO_RECURSO WHERE ID_RESERVA = @idReserva ORDER BY ID_TIPO_RECURSO", id).ToLookup(x => x.ID_REPETICION);
+                "SELECT * FROM RESERVA_REPETICION_TIPO_RECURSO WHERE ID_RESERVA = @idReserva ORDER BY ID_TIPO_RECURSO", parametros).ToLookup(x => x.ID_REPETICION);
             ILookup<int, RESERVA_REPETICION_CONVOCATORIA_ASISTENTE> asistentes = c.Query<RESERVA_REPETICION_CONVOCATORIA_ASISTENTE>(
-                "SELECT * FROM RESERVA_REPETICION_CONVOCATORIA_ASISTENTE WHERE ID_RESERVA = @idReserva ORDER BY ID_ASISTENTE", id).ToLookup(x => x.ID_REPETICION);
+                "SELECT * FROM RESERVA_REPETICION_CONVOCATORIA_ASISTENTE WHERE ID_RESERVA = @idReserva ORDER BY ID_ASISTENTE", parametros).ToLookup(x => x.ID_REPETICION);
             foreach (RESERVA_REPETICION rep in c.Query<RESERVA_REPETICION>(
-                "SELECT * FROM RESERVA_REPETICION WHERE ID_RESERVA = @idReserva ORDER BY ID_REPETICION", id))
+                "SELECT * FROM RESERVA_REPETICION WHERE ID_RESERVA = @idReserva ORDER BY ID_REPETICION", parametros))
             {
                 rep.SALA = salas[rep.ID_SALA];
                 rep.RESERVA_REPETICION_TIPO_RECURSO.AddRange(recursos[rep.ID_REPETICION]);
@@ -129,13 +129,13 @@ namespace RALVAVEX.GRSalas.BC
             }
 
             r.RESERVA_TIPO_RECURSO.AddRange(c.Query<RESERVA_TIPO_RECURSO>(
-                "SELECT * FROM RESERVA_TIPO_RECURSO WHERE ID_RESERVA = @idReserva ORDER BY ID_TIPO_RECURSO", id));
+                "SELECT * FROM RESERVA_TIPO_RECURSO WHERE ID_RESERVA = @idReserva ORDER BY ID_TIPO_RECURSO", parametros));
             r.RESERVA_CONVOCATORIA = c.QueryFirstOrDefault<RESERVA_CONVOCATORIA>(
-                "SELECT * FROM RESERVA_CONVOCATORIA WHERE ID_RESERVA = @idReserva", id);
+                "SELECT * FROM RESERVA_CONVOCATORIA WHERE ID_RESERVA = @idReserva", parametros);
             if (r.RESERVA_CONVOCATORIA != null)
             {
                 r.RESERVA_CONVOCATORIA.RESERVA_CONVOCATORIA_ASISTENTE.AddRange(c.Query<RESERVA_CONVOCATORIA_ASISTENTE>(
-                    "SELECT * FROM RESERVA_CONVOCATORIA_ASISTENTE WHERE ID_RESERVA = @idReserva ORDER BY ID_ASISTENTE", id));
+                    "SELECT * FROM RESERVA_CONVOCATORIA_ASISTENTE WHERE ID_RESERVA = @idReserva ORDER BY ID_ASISTENTE", parametros));
             }
             return r;
         }
