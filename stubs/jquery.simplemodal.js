@@ -6,8 +6,7 @@
         opciones = opciones || {};
         var fondo = $('<div id="simplemodal-overlay"></div>').css({ position: 'fixed', left: 0, top: 0, width: '100%', height: '100%', background: '#000', opacity: 0.5, zIndex: 1000 });
         var ventana = $('<div id="simplemodal-container"></div>').css({ position: 'fixed', left: '50%', top: '10%', transform: 'translateX(-50%)', background: '#fff', padding: '8px', zIndex: 1001, maxWidth: '95%' });
-        if (opciones.ancho) ventana.css('width', opciones.ancho + 'px');
-        if (opciones.alto) ventana.css('min-height', opciones.alto + 'px');
+        ventana.css(opciones.containerCss || {});
         ventana.append(contenido);
         $('body').append(fondo, ventana);
     };

@@ -23,6 +23,6 @@ function MostrarMensaje(tipo, mensaje, ancho, alto) {
     $(function () {
         var div = $('<div class="mensaje mensaje-' + tipo + '"></div>').html(mensaje);
         div.append($('<input type="button" value="Aceptar" />').click(function () { $.modal.close(); }));
-        $.modal(div, { ancho: ancho, alto: alto });
+        $.modal(div, { containerCss: { width: ancho + 'px', minHeight: alto + 'px' } });
     });
 }
